@@ -1,0 +1,1 @@
+namespace Ray.Aproject.ConfigModule { public class X {} }

@@ -1,0 +1,1 @@
+namespace Ray.Aproject.DataStructureModule { public class X {} }
