@@ -1,1 +1,0 @@
-namespace Ray.Aproject.ConfigModule { public class X {} }

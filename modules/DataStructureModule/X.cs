@@ -1,1 +1,0 @@
-namespace Ray.Aproject.DataStructureModule { public class X {} }
