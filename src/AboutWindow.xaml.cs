@@ -96,6 +96,14 @@ namespace Ray.Aproject.SmartDent
             this.Close();
         }
 
+        /// <summary>
+        /// The close button forwards to CloseWindow.
+        /// </summary>
+        private void OnClose(object sender, RoutedEventArgs e)
+        {
+            CloseWindow();
+        }
+
         #endregion
 
         #region PROTECTED METHOD

@@ -126,6 +126,7 @@ namespace Ray.Aproject.SmartDent
                 // Assigning the value to itself re-runs the setter under the culture just set.
                 CommonConfig.Handle.UserDateString = CommonConfig.Handle.UserDateString;
 
+                InkInputHelper.DisableWPFTabletSupport();
                 MainWindow window = new MainWindow();
                 this.MainWindow = window;
                 window.Show();

@@ -15,6 +15,9 @@ using Ray.Aproject.ImportViewModule;
 using Ray.Aproject.ExportViewModule;
 using Ray.Aproject.ImageViewModule.Views;
 using System.Windows.Media;
+using System.ComponentModel;
+using System.Windows.Input;
+using Ray.Aproject.ConfigModule;
 
 namespace Ray.Aproject.SmartDent
 {
@@ -186,9 +189,12 @@ namespace Ray.Aproject.SmartDent
             {
                 // If InitializeComponent throws, the error is only logged. The Loaded handler is
                 // then never attached, and the named elements may be null.
+                this.DataContext = new MainWindowModel();
                 InitializeComponent();
 
                 this.Loaded += new RoutedEventHandler(MainWindow_Loaded);
+                this.SizeChanged += new SizeChangedEventHandler(OnWindowSizeChanged);
+                OnScreenToggled(null, null);
             }
             catch (Exception ex)
             {
@@ -298,6 +304,145 @@ namespace Ray.Aproject.SmartDent
             }
         }
 
+        #region View joins
 
+        /// <summary>
+        /// The view model that the XAML handlers below forward to.
+        /// </summary>
+        private MainWindowModel Model
+        {
+            get { return (MainWindowModel)DataContext; }
+        }
+
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            Model.OnWindowLoaded(sender, e);
+        }
+
+        private void OnWindowSizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            Model.OnWindowSizeChanged(sender, e);
+        }
+
+        private void OnWindowClosing(object sender, CancelEventArgs e)
+        {
+            Model.ClosingMainWindow(sender, e);
+        }
+
+        private void OnWindowClosed(object sender, EventArgs e)
+        {
+            Model.ClosedMainWindow();
+        }
+
+        private void OnTitleDown(object sender, MouseButtonEventArgs e)
+        {
+            Model.OnLButtonDown(sender, e);
+        }
+
+        private void OnTitleMove(object sender, MouseEventArgs e)
+        {
+            Model.OnMouseMove(sender, e);
+        }
+
+        private void OnTitleUp(object sender, MouseButtonEventArgs e)
+        {
+            Model.OnLButtonUp(sender, e);
+        }
+
+        private void OnKeyboardClick(object sender, RoutedEventArgs e)
+        {
+            Model.ScreenKeyboard();
+        }
+
+        private void OnConnectClick(object sender, RoutedEventArgs e)
+        {
+            Model.ConnectWindow();
+        }
+
+        private void OnAboutClick(object sender, RoutedEventArgs e)
+        {
+            Model.AboutWindow();
+        }
+
+        private void OnHideClick(object sender, RoutedEventArgs e)
+        {
+            Model.HideWindow();
+        }
+
+        private void OnWinSizeClick(object sender, RoutedEventArgs e)
+        {
+            Model.ScreenSizeChanged();
+        }
+
+        private void OnCloseClick(object sender, RoutedEventArgs e)
+        {
+            Model.CloseWindow();
+        }
+
+        private void OnNormalClick(object sender, RoutedEventArgs e)
+        {
+            Model.MultiViewClick();
+        }
+
+        private void OnFMXClick(object sender, RoutedEventArgs e)
+        {
+            Model.FMXViewClick();
+        }
+
+        private void OnExportClick(object sender, RoutedEventArgs e)
+        {
+            Model.ClickedExport();
+        }
+
+        private void OnRefreshClick(object sender, RoutedEventArgs e)
+        {
+            Model.RefreshPatients();
+        }
+
+        /// <summary>
+        /// Checking the config toggle (by a click or by the model) prepares the configuration
+        /// screen first, while it is still hidden, and then shows it.
+        /// </summary>
+        private void OnConfigChecked(object sender, RoutedEventArgs e)
+        {
+            Model.ConfigWindow();
+            OnScreenToggled(sender, e);
+        }
+
+        /// <summary>
+        /// Unchecking the config toggle by hand cancels the configuration screen.
+        /// </summary>
+        private void OnConfigClick(object sender, RoutedEventArgs e)
+        {
+            if (configButton.IsChecked != true)
+            {
+                ((Ray.Aproject.SmartDent.ViewModels.ConfigurationViewModel)_configurationView.DataContext).CancelConfiguration(sender, e);
+            }
+        }
+
+        /// <summary>
+        /// Shows each screen while its toggle is on; the configuration screen covers the others.
+        /// </summary>
+        private void OnScreenToggled(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (_configurationView == null) return;
+
+                bool config = configButton.IsChecked == true;
+                _configurationView.Visibility = config ? Visibility.Visible : Visibility.Collapsed;
+                _patientSearchView.Visibility = !config && _searchButton.IsChecked == true ? Visibility.Visible : Visibility.Collapsed;
+                _imageView.Visibility = !config && (_normalButton.IsChecked == true || _fmxButton.IsChecked == true) ? Visibility.Visible : Visibility.Collapsed;
+                _exportView.Visibility = !config && _exportButton.IsChecked == true ? Visibility.Visible : Visibility.Collapsed;
+                _importView.Visibility = !config && _importButton.IsChecked == true ? Visibility.Visible : Visibility.Collapsed;
+                keyboardButton.Visibility = CommonConfig.Handle.UseScreenKeyboardButton ? Visibility.Visible : Visibility.Collapsed;
+            }
+            catch (Exception ex)
+            {
+                LogWriter.WriteException(ex);
+            }
+        }
+
+        #endregion
     }
 }

@@ -39,7 +39,7 @@ namespace Ray.Aproject.SmartDent
         /// seriesID creates a temporary worklist entry for a new study; otherwise the existing
         /// series is opened for editing.
         /// </summary>
-        private void TakeThumbnailImage(long? seriesID)
+        private void CallRIO(string excutePath, PatientThumbnailViewModel viewmodel, long? seriesID = null)
         {
             try
             {

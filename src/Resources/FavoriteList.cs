@@ -104,7 +104,7 @@ namespace Ray.Aproject.SmartDent.Resources
                 _favoriteCollection.Add(new FavoriteItem(FavoriteGroup.Manipulation, FavoriteType.Magnify, "/control/magnify_nor.png", "/control/magnify_sel.png", "ToolTip_Magnify"));
                 _favoriteCollection.Add(new FavoriteItem(FavoriteGroup.Manipulation, FavoriteType.VerticalFlip, "/control/verFlip_nor.png", "/control/verFlip_sel.png", "ToolTip_VerticalFlip"));
                 _favoriteCollection.Add(new FavoriteItem(FavoriteGroup.Manipulation, FavoriteType.HorizontalFlip, "/control/horFlip_nor.png", "/control/horFlip_sel.png", "ToolTip_HorizontalFlip"));
-                _favoriteCollection.Add(new FavoriteItem(FavoriteGroup.Manipulation, FavoriteType.VerticalFiton, "/control/verFiton_nor.png", "/control/verFiton_sel.png", "ToolTip_HorizontalFiton"));
+                _favoriteCollection.Add(new FavoriteItem(FavoriteGroup.Manipulation, FavoriteType.VerticalFiton, "/control/verFiton_nor.png", "/control/verFiton_sel.png", "ToolTip_VerticalFiton"));
                 _favoriteCollection.Add(new FavoriteItem(FavoriteGroup.Manipulation, FavoriteType.HorizontalFiton, "/control/horFiton_nor.png", "/control/horFiton_sel.png", "ToolTip_HorizontalFiton"));
                 //Process 그룹
                 _favoriteCollection.Add(new FavoriteItem(FavoriteGroup.Process, FavoriteType.ColorMapping, "/process/color_nor.png", "/process/color_sel.png", "ToolTip_ColorMapping"));

@@ -1042,12 +1042,12 @@ namespace Ray.Aproject.SmartDent.ViewModels
 
 		public IEnumerable<FavoriteItem> AnnotationFavoriteCollection
 		{
-			get { return _totalFavoriteCollection.Where(f => f.Group == FavoriteGroup.Common || f.Group == FavoriteGroup.Annotation); }
+			get { return _totalFavoriteCollection.Where(f => f.Group == FavoriteGroup.Common || f.Group == FavoriteGroup.Annotation || f.Group == FavoriteGroup.Measurement); }
 		}
 
 		public IEnumerable<FavoriteItem> ControlFavoriteCollection
 		{
-			get { return _totalFavoriteCollection.Where(f => f.Group == FavoriteGroup.None || f.Group == FavoriteGroup.ImageControl); }
+			get { return _totalFavoriteCollection.Where(f => f.Group == FavoriteGroup.None || f.Group == FavoriteGroup.ImageControl || f.Group == FavoriteGroup.Manipulation || f.Group == FavoriteGroup.Process); }
 		}
 
 		public List<FavoriteItem> TotalFavoriteCollection

@@ -34,6 +34,19 @@ namespace Ray.Aproject.SmartDent.Views
         }
 
         /// <summary>
+        /// Loaded and OK forward to the dialog's view model, which keeps this window to close it.
+        /// </summary>
+        void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            ((ViewModels.PrintSCPInformationViewModel)DataContext).Window_Loaded(this, e);
+        }
+
+        void ClickOK(object sender, RoutedEventArgs e)
+        {
+            ((ViewModels.PrintSCPInformationViewModel)DataContext).OK();
+        }
+
+        /// <summary>
         /// The first close is cancelled to play "endAnimation"; Storyboard_Completed then closes
         /// again and this time the close goes through.
         /// </summary>
