@@ -1,0 +1,57 @@
+using System;
+using System.ComponentModel;
+using System.Windows;
+
+using Ray.Aproject.LogModule;
+
+namespace Ray.Aproject.UtilityModule
+{
+    /// <summary>
+    /// The window that the program's own windows and dialogs derive from.
+    /// </summary>
+    public class WindowBase : Window
+    {
+        #region Static Property
+        private static double _dpiScale = 1.0;
+
+        /// <summary>
+        /// Inverse of the device scale factor of the screen (1 / 1.5 at 150% scaling); the main
+        /// window model sets it once the first window has been shown and multiplies positions by it.
+        /// </summary>
+        public static double DPIScale
+        {
+            get
+            {
+                return _dpiScale;
+            }
+            set
+            {
+                _dpiScale = value;
+            }
+        }
+        #endregion
+
+        #region Override
+        /// <summary>
+        /// When the close goes ahead, the owner is activated again so that it does not fall
+        /// behind other programs once its dialog is gone.
+        /// </summary>
+        protected override void OnClosing(CancelEventArgs e)
+        {
+            try
+            {
+                base.OnClosing(e);
+
+                if (e.Cancel == false && this.Owner != null)
+                {
+                    this.Owner.Activate();
+                }
+            }
+            catch (Exception ex)
+            {
+                LogWriter.WriteException(ex);
+            }
+        }
+        #endregion
+    }
+}
