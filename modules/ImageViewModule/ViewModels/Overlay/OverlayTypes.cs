@@ -1,0 +1,21 @@
+namespace Ray.Aproject.ImageViewModule.ViewModels.Overlay
+{
+    /// <summary>
+    /// The kinds of objects drawn over an image: annotations, measures, implants and the
+    /// calibration line.
+    /// </summary>
+    public enum OverlayTypes
+    {
+        Line,
+        Arrow,
+        PolyLine,
+        FreeLine,
+        Text,
+        Length,
+        MultiLength,
+        Angle,
+        CobAngle,
+        Implant,
+        Calibration
+    }
+}
