@@ -133,7 +133,7 @@ namespace Ray.Aproject.PatientViewModule.Views
             {
                 if (ViewModel != null && ViewModel.IsPatientSelected)
                 {
-                    if (MessageBoxResult.Yes == UtilMessageBox.EmergencyShowDialog(StringResource.Handle.FindResource("Patient_Delete_Confirm"), StringResource.Handle.FindResource("Common_Confirm"), MessageBoxButton.YesNo))
+                    if (MessageBoxResult.Yes == UtilMessageBox.EmergencyShowDialog(StringResource.Handle.FindResource("MSG_Delete_Patient_Confirm"), StringResource.Handle.FindResource("Common_Confirm"), MessageBoxButton.YesNo))
                     {
                         ViewModel.DeletePatientMethod();
                     }
