@@ -55,7 +55,7 @@ namespace DicomNetwork
         }
 
         /// <summary>Prints the images on films of the given layout ("STANDARD\rows,columns").</summary>
-        public bool Print(IList<string> filePaths, string imageDisplayFormat, string filmSize, int copies)
+        public bool Print(IList<string> filePaths, string imageDisplayFormat, int copies)
         {
             string folder = OpenOutbox();
             if (folder == null)
@@ -68,7 +68,6 @@ namespace DicomNetwork
             StringBuilder text = new StringBuilder();
             text.AppendLine("CallingAE=" + _callingAE);
             text.AppendLine("ImageDisplayFormat=" + imageDisplayFormat);
-            text.AppendLine("FilmSize=" + filmSize);
             text.AppendLine("Copies=" + copies);
             for (int i = 0; i < filePaths.Count; i++)
             {

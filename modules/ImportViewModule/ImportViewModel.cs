@@ -1,0 +1,91 @@
+using System;
+using System.ComponentModel;
+
+using Ray.Aproject.ConfigModule;
+using Ray.Aproject.ImportViewModule.ViewModels;
+using Ray.Aproject.LogModule;
+
+namespace Ray.Aproject.ImportViewModule
+{
+    #region Delegates
+    public delegate void ImportCompletedEventHandler(long patientIndex, long studyIndex);
+    #endregion
+
+    /// <summary>
+    /// The import screen: its DICOM import, whose finished studies it passes on through ImporCompletedtEvent.
+    /// </summary>
+    public class ImportViewModel : INotifyPropertyChanged, IDisposable
+    {
+        #region Field
+        private DicomImportViewModel _dicomImportViewModel = null;
+        #endregion
+
+        #region Event
+        public event ImportCompletedEventHandler ImporCompletedtEvent;
+        public event PropertyChangedEventHandler PropertyChanged;
+        #endregion
+
+        #region Constructor
+        public ImportViewModel()
+        {
+            _dicomImportViewModel = new DicomImportViewModel();
+            _dicomImportViewModel.ImportCompletedEvent += new ImportCompletedEventHandler(DicomImportCompleted);
+        }
+        #endregion
+
+        #region Property
+        public DicomImportViewModel DicomImportViewModel
+        {
+            get { return _dicomImportViewModel; }
+        }
+        #endregion
+
+        #region Public Method
+        public void ResetFMXView(FMXViewMode mode)
+        {
+            try
+            {
+            }
+            catch (Exception ex)
+            {
+                LogWriter.WriteException(ex);
+            }
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                if (_dicomImportViewModel != null)
+                {
+                    _dicomImportViewModel.ImportCompletedEvent -= new ImportCompletedEventHandler(DicomImportCompleted);
+                    _dicomImportViewModel.Dispose();
+                }
+                ImporCompletedtEvent = null;
+            }
+            catch (Exception ex)
+            {
+                LogWriter.WriteException(ex);
+            }
+        }
+
+        public void NotifyPropertyChanged(string propertyName)
+        {
+            if (PropertyChanged != null)
+            {
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+            }
+        }
+        #endregion
+
+        #region Private Method
+        private void DicomImportCompleted(long patientIndex, long studyIndex)
+        {
+            if (ImporCompletedtEvent != null)
+            {
+                ImporCompletedtEvent(patientIndex, studyIndex);
+            }
+        }
+        #endregion
+    }
+}
