@@ -692,6 +692,14 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         private static BitmapPalette _colorPalette;
 
         /// <summary>
+        /// Makes the colour map be read again (after the settings changed).
+        /// </summary>
+        public static void ResetColorPalette()
+        {
+            _colorPalette = null;
+        }
+
+        /// <summary>
         /// The named table of ColorMappingTable.xml in the config folder, stretched to 256
         /// colours; null when the file or the table is missing.
         /// </summary>

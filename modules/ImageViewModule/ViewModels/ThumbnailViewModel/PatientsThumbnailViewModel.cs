@@ -322,18 +322,22 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.ThumbnailViewModel
         /// <summary>
         /// A click chooses the thumbnail (and its patient).
         /// </summary>
-        public void ClickThumbnail(PatientThumbnailViewModel patient, DicomThumbnailItemViewModel item)
+        public void ClickThumbnail(DicomThumbnailItemViewModel item)
         {
-            patient.CurrentThumbnail = item;
-            SetCurrentPatient(patient);
+            PatientThumbnailViewModel patient = GetPatient(item.TargetSeries.Parent.Parent);
+            if (patient != null)
+            {
+                patient.CurrentThumbnail = item;
+                SetCurrentPatient(patient);
+            }
         }
 
         /// <summary>
         /// Opens the thumbnail in view index (1..4), or in a free view for 0 (double click).
         /// </summary>
-        public void OpenThumbnail(PatientThumbnailViewModel patient, DicomThumbnailItemViewModel item, int index)
+        public void OpenThumbnail(DicomThumbnailItemViewModel item, int index)
         {
-            ClickThumbnail(patient, item);
+            ClickThumbnail(item);
             if (ViewOpendEvent != null)
             {
                 ViewOpendEvent(index, item.TargetSeries, item.TargetInstance);

@@ -1,0 +1,303 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows;
+using Ray.Aproject.ConfigModule;
+using Ray.Aproject.DicomAdaptorModule.Data;
+using Ray.Aproject.ImageViewModule.ViewModels.ThumbnailViewModel;
+using Ray.Aproject.LogModule;
+
+namespace Ray.Aproject.ImageViewModule.ViewModels.FMXViewModel
+{
+    /// <summary>
+    /// The FMX (full-mouth series) view of the selected patient: one slot per position of the
+    /// FMX mode. An image goes to the slot of its instance number; a slot shows its most recent
+    /// image and keeps the earlier ones as its history. The camera layout fills the slots with
+    /// the camera (XC) images, the others with the intraoral sensor images.
+    /// </summary>
+    public class FMXViewModel : ViewContainer
+    {
+        public event FMXViewRefreshed FMXViewRefreshedEvent;
+
+        #region Fields
+        protected FMXMode _fmxLayoutMode = FMXMode.Bitewing4;
+        protected PatientThumbnailViewModel _selectedPatient;
+        protected ObservableCollection<BaseImageViewModel> _slots = new ObservableCollection<BaseImageViewModel>();
+        protected ObservableCollection<BaseImageViewModel> _displaySlots = new ObservableCollection<BaseImageViewModel>();
+        protected Dictionary<BaseImageViewModel, List<Instance>> _history = new Dictionary<BaseImageViewModel, List<Instance>>();
+        protected bool _isSingleLayout;
+        protected bool _isCameraLayout;
+        protected HashSet<long> _rejectedSeries = new HashSet<long>();
+        #endregion
+
+        public FMXViewModel()
+        {
+            BuildSlots();
+        }
+
+        #region Properties
+        /// <summary>
+        /// The FMX mode; the slots are made again for it.
+        /// </summary>
+        public FMXMode FMXLayoutMode
+        {
+            get { return _fmxLayoutMode; }
+            set
+            {
+                Save();
+                _fmxLayoutMode = value;
+                BuildSlots();
+                Refresh();
+            }
+        }
+
+        public PatientThumbnailViewModel SelectedPatient
+        {
+            get { return _selectedPatient; }
+            set
+            {
+                Save();
+                _selectedPatient = value;
+                NotifyPropertyChanged("SelectedPatient");
+                Refresh();
+            }
+        }
+
+        /// <summary>
+        /// The slots shown: all of them, or the selected one in a one-image layout.
+        /// </summary>
+        public ObservableCollection<BaseImageViewModel> DisplaySlots
+        {
+            get { return _displaySlots; }
+        }
+
+        public int Columns
+        {
+            get
+            {
+                if (_isSingleLayout)
+                {
+                    return 1;
+                }
+                switch (_fmxLayoutMode)
+                {
+                    case FMXMode.FMX10: return 5;
+                    case FMXMode.FMX12: return 6;
+                    case FMXMode.FMX14: return 7;
+                    case FMXMode.FMX18: return 9;
+                    default: return _slots.Count;
+                }
+            }
+        }
+        #endregion
+
+        #region Slots
+        public static int GetSlotCount(FMXMode mode)
+        {
+            switch (mode)
+            {
+                case FMXMode.Bitewing7: return 7;
+                case FMXMode.FMX10: return 10;
+                case FMXMode.FMX12: return 12;
+                case FMXMode.FMX14: return 14;
+                case FMXMode.FMX18: return 18;
+                default: return 4;
+            }
+        }
+
+        protected void BuildSlots()
+        {
+            foreach (BaseImageViewModel slot in _slots)
+            {
+                RemoveImageViewModel(slot);
+                slot.Dispose();
+            }
+            _slots.Clear();
+            _history.Clear();
+            for (int i = 0; i < GetSlotCount(_fmxLayoutMode); i++)
+            {
+                BaseImageViewModel slot = new BaseImageViewModel();
+                slot.WindowIndex = i + 1;
+                AddImageViewModel(slot);
+                _slots.Add(slot);
+                _history[slot] = new List<Instance>();
+            }
+            SelectedImageViewModel = _slots[0];
+            ShowSlots();
+        }
+
+        protected void ShowSlots()
+        {
+            _displaySlots.Clear();
+            foreach (BaseImageViewModel slot in _slots.Where(s => !_isSingleLayout || s == _selectedImageViewModel))
+            {
+                _displaySlots.Add(slot);
+            }
+            NotifyPropertyChanged("Columns");
+        }
+
+        /// <summary>
+        /// Fills the slots from the selected patient's images.
+        /// </summary>
+        public void Refresh()
+        {
+            try
+            {
+                foreach (BaseImageViewModel slot in _slots)
+                {
+                    _history[slot].Clear();
+                }
+                if (_selectedPatient != null && _selectedPatient.TargetPatient != null)
+                {
+                    IEnumerable<Instance> instances = _selectedPatient.TargetPatient.SelectMany(s => s)
+                        .Where(s => !_rejectedSeries.Contains(s.SeriesID) && (_isCameraLayout ? s.Modality == "XC" : (s.Modality == "IO" || s.Modality == "RIO")))
+                        .SelectMany(s => s)
+                        .OrderBy(i => i.AcquisitionDate).ThenBy(i => i.InstanceID);
+                    foreach (Instance instance in instances)
+                    {
+                        if (instance.InstanceNumber >= 1 && instance.InstanceNumber <= _slots.Count)
+                        {
+                            _history[_slots[instance.InstanceNumber - 1]].Add(instance);
+                        }
+                    }
+                }
+                foreach (BaseImageViewModel slot in _slots)
+                {
+                    slot.TargetInstance = GetRecentInstanceByImageViewModel(slot);
+                }
+                if (FMXViewRefreshedEvent != null)
+                {
+                    FMXViewRefreshedEvent(GetDisplayInstanceList().Count == 0);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogWriter.WriteException(ex);
+            }
+        }
+
+        /// <summary>
+        /// Shows the selected patient's images again (after they were saved or changed).
+        /// </summary>
+        public override void Reload()
+        {
+            Save();
+            Refresh();
+        }
+
+        /// <summary>
+        /// A study was added to the selected patient (already read by the thumbnail panel).
+        /// </summary>
+        public void Reload(Study study)
+        {
+            Reload();
+        }
+
+        public void Save()
+        {
+            foreach (BaseImageViewModel slot in _slots)
+            {
+                slot.SaveSeries(true);
+            }
+        }
+
+        public void ReloadConfiguration()
+        {
+            BaseImageViewModel.ResetColorPalette();
+        }
+
+        /// <summary>
+        /// The shown images in slot order; empty when no slot shows one.
+        /// </summary>
+        public List<Instance> GetDisplayInstanceList()
+        {
+            List<Instance> list = _slots.Select(s => s.TargetInstance).ToList();
+            return list.Any(i => i != null) ? list : new List<Instance>();
+        }
+
+        public Instance GetRecentInstanceByImageViewModel(BaseImageViewModel viewModel)
+        {
+            List<Instance> history;
+            return viewModel != null && _history.TryGetValue(viewModel, out history) && history.Count > 0 ? history[history.Count - 1] : null;
+        }
+
+        public int GetHistoryCountByImageViewModel(BaseImageViewModel viewModel)
+        {
+            List<Instance> history;
+            return viewModel != null && _history.TryGetValue(viewModel, out history) ? history.Count : 0;
+        }
+
+        /// <summary>
+        /// Shows the slot's previous image in its history (after the first comes the most recent
+        /// again).
+        /// </summary>
+        public void BeforeImage(Window owner, BaseImageViewModel viewModel)
+        {
+            try
+            {
+                List<Instance> history;
+                if (viewModel == null || !_history.TryGetValue(viewModel, out history) || history.Count < 2)
+                {
+                    return;
+                }
+                int index = history.IndexOf(viewModel.TargetInstance);
+                viewModel.TargetInstance = history[index <= 0 ? history.Count - 1 : index - 1];
+            }
+            catch (Exception ex)
+            {
+                LogWriter.WriteException(ex);
+            }
+        }
+
+        public void RemovePatientImage(Patient patient)
+        {
+            if (_selectedPatient != null && patient != null && _selectedPatient.TargetPatient.PatientIndex == patient.PatientIndex)
+            {
+                SelectedPatient = null;
+            }
+        }
+
+        public void Reject(Series series)
+        {
+            if (series != null && _slots.Any(s => s.TargetSeries != null && s.TargetSeries.SeriesID == series.SeriesID))
+            {
+                _rejectedSeries.Add(series.SeriesID);
+                Refresh();
+            }
+        }
+
+        protected override void OnViewSelected(BaseImageViewModel viewModel)
+        {
+            base.OnViewSelected(viewModel);
+            if (_isSingleLayout)
+            {
+                ShowSlots();
+            }
+        }
+        #endregion
+
+        #region Layouts
+        public void FMXOneLayout() { SetLayout(true, false); }
+
+        public void CameraOneLayout() { SetLayout(true, true); }
+
+        public void FMXCameraLayout() { SetLayout(false, false); }
+
+        public void PanoramaFMXLayout() { SetLayout(false, false); }
+
+        protected void SetLayout(bool isSingle, bool isCamera)
+        {
+            bool isSourceChanged = isCamera != _isCameraLayout;
+            _isSingleLayout = isSingle;
+            _isCameraLayout = isCamera;
+            if (isSourceChanged)
+            {
+                Save();
+                Refresh();
+            }
+            ShowSlots();
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,110 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Ray.Aproject.ImageViewModule.ViewModels.ThumbnailViewModel;
+
+namespace Ray.Aproject.ImageViewModule.Views.ThumbnailView
+{
+    /// <summary>
+    /// The thumbnail panel; its XAML creates its PatientsThumbnailViewModel. Clicks, double
+    /// clicks and the thumbnail menu go to it.
+    /// </summary>
+    public partial class PatientsThumbnailView : UserControl
+    {
+        public PatientsThumbnailView()
+        {
+            InitializeComponent();
+        }
+
+        private PatientsThumbnailViewModel ViewModel
+        {
+            get { return DataContext as PatientsThumbnailViewModel; }
+        }
+
+        private static DicomThumbnailItemViewModel ItemOf(object sender)
+        {
+            return ((FrameworkElement)sender).DataContext as DicomThumbnailItemViewModel;
+        }
+
+        private void OnThumbnailMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            DicomThumbnailItemViewModel item = ItemOf(sender);
+            if (ViewModel == null || item == null)
+            {
+                return;
+            }
+            if (e.ClickCount > 1)
+            {
+                ViewModel.OpenThumbnail(item, 0);
+            }
+            else
+            {
+                ViewModel.ClickThumbnail(item);
+            }
+        }
+
+        private void OnPatientClick(object sender, MouseButtonEventArgs e)
+        {
+            if (ViewModel != null)
+            {
+                ViewModel.SelectedPatient(((FrameworkElement)sender).DataContext as PatientThumbnailViewModel);
+            }
+        }
+
+        private void OnCloseClick(object sender, RoutedEventArgs e)
+        {
+            PatientThumbnailViewModel patient = ((FrameworkElement)sender).DataContext as PatientThumbnailViewModel;
+            if (ViewModel != null && patient != null)
+            {
+                ViewModel.ClosePatient(patient.TargetPatient);
+            }
+        }
+
+        private void OnOpenClick(object sender, RoutedEventArgs e)
+        {
+            DicomThumbnailItemViewModel item = ItemOf(sender);
+            if (ViewModel != null && item != null)
+            {
+                ViewModel.OpenThumbnail(item, int.Parse((string)((FrameworkElement)sender).Tag));
+            }
+        }
+
+        private void OnMenuClick(object sender, RoutedEventArgs e)
+        {
+            DicomThumbnailItemViewModel item = ItemOf(sender);
+            if (ViewModel != null && item != null)
+            {
+                ViewModel.MenuCommand(item, (string)((FrameworkElement)sender).Tag);
+            }
+        }
+
+        /// <summary>
+        /// Offers only the views the layout shows, and shows the views' numbers.
+        /// </summary>
+        private void OnMenuOpened(object sender, RoutedEventArgs e)
+        {
+            if (ViewModel == null)
+            {
+                return;
+            }
+            foreach (object entry in ((ContextMenu)sender).Items)
+            {
+                MenuItem item = entry as MenuItem;
+                int index;
+                if (item != null && int.TryParse((string)item.Tag, out index))
+                {
+                    item.Visibility = index <= ViewModel.WindowCount ? Visibility.Visible : Visibility.Collapsed;
+                }
+            }
+            ViewModel.MenuOpened(true);
+        }
+
+        private void OnMenuClosed(object sender, RoutedEventArgs e)
+        {
+            if (ViewModel != null)
+            {
+                ViewModel.MenuOpened(false);
+            }
+        }
+    }
+}
