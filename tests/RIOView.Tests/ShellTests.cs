@@ -29,8 +29,8 @@ namespace RIOView.Tests
                 config.SelectedFavoriteList = new List<FavoriteType> { FavoriteType.Length, FavoriteType.VerticalFiton, FavoriteType.Length };
                 FavoriteList.Handle.Load();
 
-                Assert.Equal(new[] { FavoriteType.VerticalFiton, FavoriteType.Length },
-                             FavoriteList.Handle.FavoriteCollection.Where(f => f.IsSelected).Select(f => f.Type));
+                Assert.Equal(new List<FavoriteType> { FavoriteType.VerticalFiton, FavoriteType.Length },
+                             FavoriteList.Handle.FavoriteCollection.Where(f => f.IsSelected).Select(f => f.Type).ToList());
                 Assert.DoesNotContain(FavoriteList.Handle.FavoriteCollection, f => f.IsChecked);
             }
             finally
