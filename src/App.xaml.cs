@@ -12,10 +12,7 @@ using Ray.Aproject.SmartDent.Views;
 using Ray.Aproject.UtilityModule;
 using Ray.Aproject.ConfigModule;
 using Ray.Aproject.ResourceModule;
-using Ray.Aproject.DicomAdaptorModule.Manager;
-using Ray.Aproject.DicomAdaptorModule.CommManager.DCS;
 using Ray.Aproject.SmartDent.ViewModels;
-using Ray.Aproject.SmartDent.ViewModels.Patient.Finder.Worker;
 using Ray.Aproject.UtilityModule.Structure;
 
 namespace Ray.Aproject.SmartDent

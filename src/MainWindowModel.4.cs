@@ -27,7 +27,6 @@ namespace Ray.Aproject.SmartDent
     using Ray.Aproject.PatientViewModule.ViewModels;
     using Ray.Aproject.ResourceModule;
     using Ray.Aproject.UtilityModule;
-    using Ray.Aproject.ViewContainerModule.Views;
     using Ray.Aproject.WebServiceAdaptorModule;
     using Ray.Aproject.WebServiceAdaptorModule.WebService;
     using Ray.Aproject.ImageViewModule.ViewModels.Implant;

@@ -6,11 +6,9 @@ using System.Windows;
 using System.Windows.Input;
 
 using Ray.Aproject.ConfigModule;
-using Ray.Aproject.ConfigModule.Configurations;
 using Ray.Aproject.DataStructureModule.Users;
 using Ray.Aproject.DicomAdaptorModule.Data;
 using Ray.Aproject.ExportViewModule.ViewModels;
-using Ray.Aproject.ImageViewModule.Settings;
 using Ray.Aproject.ImageViewModule.ViewModels;
 using Ray.Aproject.ImageViewModule.ViewModels.MouseAction;
 using Ray.Aproject.ImageViewModule.ViewModels.ThumbnailViewModel;
@@ -18,7 +16,6 @@ using Ray.Aproject.LogModule;
 using Ray.Aproject.PatientViewModule;
 using Ray.Aproject.PatientViewModule.ViewModels;
 using Ray.Aproject.ResourceModule;
-using Ray.Aproject.SmartDent.Properties;
 using Ray.Aproject.UtilityModule;
 using Ray.Aproject.WebServiceAdaptorModule;
 
