@@ -30,6 +30,7 @@ namespace Ray.Aproject.ImportViewModule
         {
             _dicomImportViewModel = new DicomImportViewModel();
             _dicomImportViewModel.ImportCompletedEvent += new ImportCompletedEventHandler(DicomImportCompleted);
+            _dicomImportViewModel.FMXViewMode = CommonConfig.Handle.SelectedFMXViewMode;
         }
         #endregion
 
@@ -41,10 +42,14 @@ namespace Ray.Aproject.ImportViewModule
         #endregion
 
         #region Public Method
+        /// <summary>
+        /// Names the found intraoral series' FMX layouts from the configured FMX layout set.
+        /// </summary>
         public void ResetFMXView(FMXViewMode mode)
         {
             try
             {
+                _dicomImportViewModel.FMXViewMode = mode;
             }
             catch (Exception ex)
             {

@@ -174,6 +174,26 @@ namespace RIOView.Tests
         }
 
         [Fact]
+        public void IntraoralSeriesAreNamedTheFMXLayoutOfTheConfiguredSetThatHoldsThem()
+        {
+            string source = Path.Combine(_folder, "cd");
+            for (int i = 1; i <= 5; i++)
+            {
+                WriteDicom(Path.Combine(source, "IO" + i + ".dcm"), "P300", "1.2.6.1", "1.2.6.1.1", "1.2.6.1.1." + i, i, "IO");
+            }
+            WriteDicom(Path.Combine(source, "PX.dcm"), "P300", "1.2.6.1", "1.2.6.1.2", "1.2.6.1.2.1", 1, "PX");
+
+            ImportViewModel model = new ImportViewModel();
+            model.ResetFMXView(FMXViewMode.FMXView4);
+            model.DicomImportViewModel.ImportFolder = source;
+            Assert.True(model.DicomImportViewModel.Search());
+            Assert.Equal(new[] { "Bitewing7", "" }, model.DicomImportViewModel.ImportItems.Select(i => i.FMXLayout).ToArray());
+
+            model.ResetFMXView(FMXViewMode.FMXView10);
+            Assert.Equal(new[] { "FMX10", "" }, model.DicomImportViewModel.ImportItems.Select(i => i.FMXLayout).ToArray());
+        }
+
+        [Fact]
         public void ImportWithoutImageVolumeFails()
         {
             Assert.True(DataConnector.Handle.DeactivateVolume());

@@ -120,6 +120,7 @@ namespace Ray.Aproject.ImportViewModule.Data
                         result.Add(item);
                     }
                     item.Files.Add(file);
+                    item.MaxInstanceNumber = Math.Max(item.MaxInstanceNumber, ToInt(dicom.InstanceNumber));
                 }
             }
             catch (Exception ex)

@@ -13,6 +13,7 @@ namespace Ray.Aproject.ImportViewModule.Data
         #region Field
         private bool _isChecked = true;
         private List<string> _files = new List<string>();
+        private string _fmxLayout = string.Empty;
         #endregion
 
         #region Event
@@ -62,6 +63,24 @@ namespace Ray.Aproject.ImportViewModule.Data
         public int FileCount
         {
             get { return _files.Count; }
+        }
+
+        /// <summary>
+        /// The highest instance number of the series' images (the FMX slot the last one fills).
+        /// </summary>
+        public int MaxInstanceNumber { get; set; }
+
+        /// <summary>
+        /// For an intraoral series, the FMX layout that shows all of its images; empty otherwise.
+        /// </summary>
+        public string FMXLayout
+        {
+            get { return _fmxLayout; }
+            set
+            {
+                _fmxLayout = value;
+                NotifyPropertyChanged("FMXLayout");
+            }
         }
         #endregion
 

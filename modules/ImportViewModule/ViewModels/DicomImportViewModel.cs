@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Threading;
 
+using Ray.Aproject.ConfigModule;
 using Ray.Aproject.ImportViewModule.Data;
 using Ray.Aproject.LogModule;
 
@@ -25,6 +26,7 @@ namespace Ray.Aproject.ImportViewModule.ViewModels
         private int _importedCount = 0;
         private int _totalCount = 0;
         private int _skippedCount = 0;
+        private FMXViewMode _fmxViewMode = FMXViewMode.FMXView4;
         #endregion
 
         #region Event
@@ -109,9 +111,53 @@ namespace Ray.Aproject.ImportViewModule.ViewModels
                 NotifyPropertyChanged("SkippedCount");
             }
         }
+
+        /// <summary>
+        /// The configured FMX layout set, by which the series' FMX layouts are named.
+        /// </summary>
+        public FMXViewMode FMXViewMode
+        {
+            get { return _fmxViewMode; }
+            set
+            {
+                _fmxViewMode = value;
+                foreach (ImportSeriesItem item in _importItems)
+                {
+                    item.FMXLayout = GetFMXLayout(item, value);
+                }
+                NotifyPropertyChanged("FMXViewMode");
+            }
+        }
         #endregion
 
         #region Public Method
+        /// <summary>
+        /// The smallest FMX layout of the set that has a slot for every image of an intraoral series
+        /// (the FMX view puts each image in the slot of its instance number).
+        /// </summary>
+        public static string GetFMXLayout(ImportSeriesItem item, FMXViewMode mode)
+        {
+            string modality = (item.Modality ?? string.Empty).Trim().ToUpper();
+            if (modality != "IO" && modality != "RIO")
+            {
+                return string.Empty;
+            }
+
+            // The layouts of each set with their slot counts.
+            FMXMode[] layouts = mode == FMXViewMode.FMXView10
+                ? new FMXMode[] { FMXMode.FMX10, FMXMode.FMX12, FMXMode.FMX14, FMXMode.FMX18 }
+                : new FMXMode[] { FMXMode.Bitewing4, FMXMode.Bitewing7, FMXMode.FMX12, FMXMode.FMX18 };
+            int[] slots = mode == FMXViewMode.FMXView10 ? new int[] { 10, 12, 14, 18 } : new int[] { 4, 7, 12, 18 };
+            for (int i = 0; i < layouts.Length; i++)
+            {
+                if (slots[i] >= item.MaxInstanceNumber)
+                {
+                    return layouts[i].ToString();
+                }
+            }
+            return "-";
+        }
+
         public void StartSearch()
         {
             StartJob(() => Search());
@@ -138,6 +184,10 @@ namespace Ray.Aproject.ImportViewModule.ViewModels
                 IsNotRunning = false;
                 DicomImporter importer = new DicomImporter();
                 List<ImportSeriesItem> list = importer.Scan(_importFolder);
+                foreach (ImportSeriesItem item in list)
+                {
+                    item.FMXLayout = GetFMXLayout(item, _fmxViewMode);
+                }
                 ImportItems = new ObservableCollection<ImportSeriesItem>(list);
                 SkippedCount = importer.SkippedCount;
                 message = importer.ErrorMessage;
