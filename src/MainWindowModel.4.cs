@@ -8,7 +8,6 @@ namespace Ray.Aproject.SmartDent
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
-    using System.Windows.Navigation;
     using System.Windows.Shapes;
     using Ray.Aproject.ConfigModule;
     using Ray.Aproject.DicomAdaptorModule;

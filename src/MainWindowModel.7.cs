@@ -419,7 +419,7 @@ namespace Ray.Aproject.SmartDent
                 // used in full screen.
                 if (this._isFMXViewMode)
                 {
-                    this._fmxViewModel.SetMouseAction(MouseAction.MouseActionType.Ruler);
+                    this._fmxViewModel.SetMouseAction(ImageViewModule.ViewModels.MouseAction.MouseActionType.Ruler);
                 }
                 else
                 {

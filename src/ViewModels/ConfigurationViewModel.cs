@@ -1176,13 +1176,13 @@ namespace Ray.Aproject.SmartDent.ViewModels
 				_patientNameFormatList.Add(StringResource.Handle.FindResource("Config_PatientName_Format2"), PATIENTNAMEFORMAT.CommaSeparatedAndNoPaddedComponents);
 				_patientNameFormatList.Add(StringResource.Handle.FindResource("Config_PatientName_Format3"), PATIENTNAMEFORMAT.SpaceSeparated);
 
-				_toothNumberingType = new List<ToothNumberingType>{ ToothNumberingType.FDI, ToothNumberingType.USA};
+				_toothNumberingType = new List<ToothNumberingType>{ ConfigModule.ToothNumberingType.FDI, ConfigModule.ToothNumberingType.USA};
 				ToothNumberingType_SelectedItem = _toothNumberingType[0];
 
 				_ciphersType = new List<string> { "0.0", "0.00", "0.000" };
 				CiphersType_SelectedItem = _ciphersType[0];
 
-				_unitOfLengthType = new List<UnitOfLengthType> { UnitOfLengthType.PIXCEL, UnitOfLengthType.MM, UnitOfLengthType.INCH };
+				_unitOfLengthType = new List<UnitOfLengthType> { ConfigModule.UnitOfLengthType.PIXCEL, ConfigModule.UnitOfLengthType.MM, ConfigModule.UnitOfLengthType.INCH };
 				UnitOfLengthType_SelectedItem = _unitOfLengthType[0];
 
 				_defaultPatientSearchDictionary = new Dictionary<DefaultPatientSearchType, string>();
