@@ -152,7 +152,7 @@ namespace Ray.Aproject.WebServiceAdaptorModule
             builder.Database = config.DatabaseName;
             builder.Username = string.IsNullOrEmpty(user) ? config.UserName : user;
             builder.Password = string.IsNullOrEmpty(password) ? config.Password : password;
-            builder.Timeout = 5;
+            builder.Timeout = 15;
             return new NpgsqlConnection(builder.ToString());
         }
 
