@@ -1,6 +1,5 @@
 using Ray.Aproject.ConfigModule;
 using Ray.Aproject.ImageViewModule.ViewModels.MouseAction;
-using Ray.Aproject.ImageViewModule.ViewModels.Overlay;
 using Ray.Aproject.ImageViewModule.ViewModels.ThumbnailViewModel;
 
 namespace Ray.Aproject.ImageViewModule.ViewModels

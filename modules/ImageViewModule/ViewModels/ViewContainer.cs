@@ -5,7 +5,6 @@ using System.Windows.Media;
 using Ray.Aproject.DicomAdaptorModule.Data;
 using Ray.Aproject.ImageViewModule.Objects;
 using Ray.Aproject.ImageViewModule.ViewModels.MouseAction;
-using Ray.Aproject.ImageViewModule.ViewModels.Overlay;
 using Ray.Aproject.LogModule;
 
 namespace Ray.Aproject.ImageViewModule.ViewModels

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Ray.Aproject.ImageViewModule.ViewModels;
-using Ray.Aproject.ImageViewModule.ViewModels.Overlay;
 using Ray.Aproject.LogModule;
 
 namespace Ray.Aproject.ImageViewModule.Views

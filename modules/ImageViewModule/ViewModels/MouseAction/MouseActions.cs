@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using Ray.Aproject.ConfigModule;
 using Ray.Aproject.ImageViewModule.Imaging;
-using Ray.Aproject.ImageViewModule.ViewModels.Overlay;
 
 namespace Ray.Aproject.ImageViewModule.ViewModels.MouseAction
 {

@@ -9,9 +9,10 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Xml.Linq;
 using Ray.Aproject.ImageViewModule.Imaging;
+using Ray.Aproject.ImageViewModule.ViewModels.Overlay;
 using Ray.Aproject.LogModule;
 
-namespace Ray.Aproject.ImageViewModule.ViewModels.Overlay
+namespace Ray.Aproject.ImageViewModule.ViewModels
 {
     /// <summary>
     /// An object drawn over an image: its points in image pixels, its brush and thickness.

@@ -1,4 +1,4 @@
-namespace Ray.Aproject.ImageViewModule.ViewModels.Overlay
+namespace Ray.Aproject.ImageViewModule.ViewModels
 {
     /// <summary>
     /// The kinds of objects drawn over an image: annotations, measures, implants and the
