@@ -177,6 +177,24 @@ namespace Ray.Aproject.ExportViewModule.ExportManagers
 
             return null;
         }
+
+        /// <summary>
+        /// The images of the study, series by series; series not loaded yet are read first.
+        /// </summary>
+        public static List<Instance> GetStudyInstances(Study study)
+        {
+            List<Instance> result = new List<Instance>();
+            for (int i = 0; study != null && i < study.Count; i++)
+            {
+                Series series = study[i];
+                if (series.Count == 0)
+                {
+                    AdaptorDataFactory.SearchSeriesInformation(ref series);
+                }
+                result.AddRange(series);
+            }
+            return result;
+        }
         #endregion
 
         #region Private Method

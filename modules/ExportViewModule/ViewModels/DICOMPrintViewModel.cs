@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading;
 
+using DicomNetwork;
 using Ray.Aproject.ConfigModule;
 using Ray.Aproject.DicomAdaptorModule.Data;
 using Ray.Aproject.ExportViewModule.ExportManagers;
@@ -124,7 +125,7 @@ namespace Ray.Aproject.ExportViewModule.ViewModels
         /// </summary>
         public List<Instance> GetPrintInstances()
         {
-            List<Instance> list = DicomSendManager.GetStudyInstances(_study);
+            List<Instance> list = CDExportManager.GetStudyInstances(_study);
             if (!_isSingleImage)
             {
                 return list;
@@ -162,17 +163,45 @@ namespace Ray.Aproject.ExportViewModule.ViewModels
             }
         }
 
+        /// <summary>
+        /// Prints the images on as many films of FilmRows x FilmColumns as they need.
+        /// </summary>
         public bool Print()
         {
-            bool result = false;
             string message = null;
 
             try
             {
                 IsNotRunning = false;
-                DicomPrintManager manager = new DicomPrintManager();
-                result = manager.Print(GetPrintInstances(), _selectedPrinter, _filmRows, _filmColumns, _copies);
-                message = manager.ErrorMessage;
+                List<Instance> instances = GetPrintInstances();
+                DicomPrintInformation printer = _selectedPrinter;
+                DicomAssociation association = new DicomAssociation(CommonConfig.Handle.LocalAETitle, printer.TargetAE, printer.TargetIP, printer.TargetPort);
+                string displayFormat = string.Format("STANDARD\\{0},{1}", _filmColumns, _filmRows);
+                List<string> film = new List<string>();
+
+                if (instances.Count == 0)
+                {
+                    message = "Nothing to print.";
+                }
+                for (int i = 0; i < instances.Count && message == null; i++)
+                {
+                    string file = CDExportManager.GetLocalFile(instances[i]);
+                    if (file == null)
+                    {
+                        message = string.Format("Image not found. - {0}", instances[i].ImageServerFullPath);
+                        break;
+                    }
+                    film.Add(file);
+
+                    if (film.Count == _filmRows * _filmColumns || i == instances.Count - 1)
+                    {
+                        if (!association.Print(film, displayFormat, _copies))
+                        {
+                            message = association.ErrorMessage;
+                        }
+                        film.Clear();
+                    }
+                }
             }
             catch (Exception ex)
             {
@@ -186,9 +215,9 @@ namespace Ray.Aproject.ExportViewModule.ViewModels
 
             if (PrintCompletedEvent != null)
             {
-                PrintCompletedEvent(result, message);
+                PrintCompletedEvent(message == null, message);
             }
-            return result;
+            return message == null;
         }
 
         public void Dispose()

@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading;
 
+using DicomNetwork;
+using Ray.Aproject.ConfigModule;
 using Ray.Aproject.DicomAdaptorModule.Data;
 using Ray.Aproject.ExportViewModule.ExportManagers;
 using Ray.Aproject.LogModule;
@@ -131,28 +134,40 @@ namespace Ray.Aproject.ExportViewModule.ViewModels
         }
 
         /// <summary>
-        /// Sends every image of the study to the node entered.
+        /// Sends every image of the study to the node entered; false at the first image that cannot
+        /// be read or sent.
         /// </summary>
         public bool Send()
         {
-            bool result = false;
             string message = null;
-            DicomSendManager manager = new DicomSendManager();
 
             try
             {
                 IsNotRunning = false;
                 SentCount = 0;
-                manager.SendProgressEvent += new ExportProgressEventHandler(SendProgress);
 
-                if (string.IsNullOrWhiteSpace(_aeTitle) || string.IsNullOrWhiteSpace(_ip))
+                List<Instance> instances = CDExportManager.GetStudyInstances(_study);
+                TotalCount = instances.Count;
+                DicomAssociation association = new DicomAssociation(CommonConfig.Handle.LocalAETitle, (_aeTitle ?? string.Empty).Trim(), (_ip ?? string.Empty).Trim(), _port);
+
+                if (instances.Count == 0)
                 {
-                    message = "AE title and IP are needed.";
+                    message = "The study has no images.";
                 }
-                else
+                foreach (Instance instance in instances)
                 {
-                    result = manager.Send(_study, _aeTitle.Trim(), _ip.Trim(), _port);
-                    message = manager.ErrorMessage;
+                    string file = CDExportManager.GetLocalFile(instance);
+                    if (file == null)
+                    {
+                        message = string.Format("Image not found. - {0}", instance.ImageServerFullPath);
+                        break;
+                    }
+                    if (!association.Store(file))
+                    {
+                        message = association.ErrorMessage;
+                        break;
+                    }
+                    SentCount = SentCount + 1;
                 }
             }
             catch (Exception ex)
@@ -162,15 +177,14 @@ namespace Ray.Aproject.ExportViewModule.ViewModels
             }
             finally
             {
-                manager.SendProgressEvent -= new ExportProgressEventHandler(SendProgress);
                 IsNotRunning = true;
             }
 
             if (SendCompletedEvent != null)
             {
-                SendCompletedEvent(result, message);
+                SendCompletedEvent(message == null, message);
             }
-            return result;
+            return message == null;
         }
 
         public void NotifyPropertyChanged(string propertyName)
@@ -179,14 +193,6 @@ namespace Ray.Aproject.ExportViewModule.ViewModels
             {
                 PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
-        }
-        #endregion
-
-        #region Private Method
-        private void SendProgress(int sentCount, int totalCount)
-        {
-            TotalCount = totalCount;
-            SentCount = sentCount;
         }
         #endregion
     }
