@@ -30,7 +30,7 @@ namespace Ray.Aproject.WebServiceAdaptorModule
 
         /// <summary>
         /// Patients matching the given fields (see SearchMatchingType; null means All), ordered by name and ID.
-        /// ignoreCase compares ID and name without regard to case.
+        /// ignoreCase compares ID and name without regard to case (the LIKE kinds always do).
         /// </summary>
         bool SearchPatientByPatientInfo(PatientInformation patient, SearchMatchingType? matchingType, out PatientInformation[] result, bool ignoreCase = false);
 

@@ -167,8 +167,9 @@ namespace Ray.Aproject.WebServiceAdaptorModule
                 {
                     target.Open();
                     source.BackupDatabase(target);
+                    // The backup file is not kept open by the pool, so it can be copied or deleted.
+                    SqliteConnection.ClearPool(target);
                 }
-                SqliteConnection.ClearPool(new SqliteConnection(DataConnector.CreateSQLiteConnection(file, false).ConnectionString));
 
                 LogWriter.WriteLog(LogWriter.LOG_TYPE.INFORM, string.Format("DB backup: {0}", file));
                 return file;
