@@ -21,23 +21,17 @@ using Ray.Aproject.WebServiceAdaptorModule;
 namespace Ray.Aproject.ImageViewModule.ViewModels
 {
     /// <summary>
-    /// One image view: the instance it shows (read with RayDicomFile), the window, the
-    /// operations (turn, flips, filters), invert and colour map, zoom and pan, and the objects
-    /// drawn over it. The view's state is kept in the instance's Tag (UpdateInstanceTag) and
-    /// stored by SaveSeries.
+    /// One image view: the instance it shows (read with RayDicomFile), its window, operations
+    /// (turns, flips, filters), invert, colour map, zoom and pan, and the overlays drawn over it.
+    /// The view's state is kept in the instance's Tag and stored by SaveSeries.
     /// </summary>
     public class BaseImageViewModel : INotifyPropertyChanged, IDisposable
     {
         #region Events
-        /// <summary>Raised when the user clicks the view.</summary>
         public event SelectedViewEventHandler ViewSelected;
-        /// <summary>Raised when an overlay gets selected or finished.</summary>
         public event SelectedOverlayEventHandler OverlaySelected;
-        /// <summary>Raised by a double click (not while drawing).</summary>
         public event FullScreenCallHandler FullScreenCall;
-        /// <summary>Raised when a calibration line has been applied.</summary>
         public event CalibraionCompleteEventHandler CalibrationApplied;
-        /// <summary>Raised when the overlays must be drawn again.</summary>
         public event EventHandler OverlaysChanged;
         #endregion
 
@@ -53,7 +47,7 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         protected bool _isCalibrationMode;
         protected double _calibrationLength = 10;
 
-        // Pixels as read (_raw) and after the operations (_pixels).
+        // The samples as read (_raw) and after the operations (_pixels).
         protected ushort[] _raw;
         protected int _rawWidth;
         protected int _rawHeight;
@@ -63,7 +57,6 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         protected int _channels = 1;
         protected int _maxValue = 255;
         protected int _pixelOffset;
-
         protected double _windowCenter;
         protected double _windowWidth;
         protected double _defaultCenter;
@@ -88,68 +81,42 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         protected ImplantObject _selectedImplant;
         protected bool _isChanged;
         protected HashSet<Instance> _changedInstances = new HashSet<Instance>();
+        private static BitmapPalette _colorPalette;
         #endregion
 
         #region Properties
+        /// <summary>
+        /// The shown series; it shows its remembered image, else its first.
+        /// </summary>
         public Series TargetSeries
         {
             get { return _targetSeries; }
             set
             {
-                try
-                {
-                    if (value == null || value.Count == 0)
-                    {
-                        _targetSeries = value;
-                        _instanceIndex = -1;
-                        SetInstance(null);
-                    }
-                    else
-                    {
-                        int index = _targetSeries == value && _instanceIndex >= 0 && _instanceIndex < value.Count ? _instanceIndex : 0;
-                        _targetSeries = value;
-                        _instanceIndex = index;
-                        SetInstance(value[index]);
-                    }
-                    NotifyPropertyChanged("TargetSeries");
-                    NotifyPropertyChanged("InstanceIndex");
-                }
-                catch (Exception ex)
-                {
-                    LogWriter.WriteException(ex);
-                }
+                int index = value != null && value == _targetSeries && _instanceIndex >= 0 && _instanceIndex < value.Count ? _instanceIndex : 0;
+                _targetSeries = value;
+                _instanceIndex = value != null && value.Count > 0 ? index : -1;
+                SetInstance(_instanceIndex >= 0 ? value[index] : null);
             }
         }
 
         /// <summary>
-        /// The shown image; setting it also makes its series the target series.
+        /// The shown image; its series becomes the target series.
         /// </summary>
         public Instance TargetInstance
         {
             get { return _targetInstance; }
             set
             {
-                try
+                if (value != null && value.Parent != null)
                 {
-                    if (value != null && value.Parent != null)
-                    {
-                        _targetSeries = value.Parent;
-                    }
-                    _instanceIndex = value != null && _targetSeries != null ? _targetSeries.IndexOf(value) : -1;
-                    SetInstance(value);
-                    NotifyPropertyChanged("TargetSeries");
-                    NotifyPropertyChanged("InstanceIndex");
+                    _targetSeries = value.Parent;
                 }
-                catch (Exception ex)
-                {
-                    LogWriter.WriteException(ex);
-                }
+                _instanceIndex = value != null && _targetSeries != null ? _targetSeries.IndexOf(value) : -1;
+                SetInstance(value);
             }
         }
 
-        /// <summary>
-        /// The position of the shown image in its series (-1 when none).
-        /// </summary>
         public int InstanceIndex
         {
             get { return _instanceIndex; }
@@ -159,14 +126,10 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
                 {
                     _instanceIndex = value;
                     SetInstance(_targetSeries[value]);
-                    NotifyPropertyChanged("InstanceIndex");
                 }
             }
         }
 
-        /// <summary>
-        /// The DICOM modality of the shown series (empty when none).
-        /// </summary>
         public string Modality
         {
             get { return _targetSeries != null ? _targetSeries.Modality : string.Empty; }
@@ -175,11 +138,7 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         public MouseActionBase MouseAction
         {
             get { return _mouseAction; }
-            set
-            {
-                _mouseAction = value;
-                NotifyPropertyChanged("MouseAction");
-            }
+            set { _mouseAction = value; NotifyPropertyChanged("MouseAction"); }
         }
 
         /// <summary>
@@ -188,54 +147,34 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         public bool UseFMXControlStyle
         {
             get { return _useFMXControlStyle; }
-            set
-            {
-                _useFMXControlStyle = value;
-                NotifyPropertyChanged("UseFMXControlStyle");
-            }
+            set { _useFMXControlStyle = value; NotifyPropertyChanged("UseFMXControlStyle"); }
         }
 
         public bool IsSelected
         {
             get { return _isSelected; }
-            set
-            {
-                _isSelected = value;
-                NotifyPropertyChanged("IsSelected");
-            }
+            set { _isSelected = value; NotifyPropertyChanged("IsSelected"); }
         }
 
         /// <summary>
-        /// The view's number (1..4) shown while a thumbnail menu is open.
+        /// The view's number, shown while IsWindowIndexVisibility.
         /// </summary>
         public int WindowIndex
         {
             get { return _windowIndex; }
-            set
-            {
-                _windowIndex = value;
-                NotifyPropertyChanged("WindowIndex");
-            }
+            set { _windowIndex = value; NotifyPropertyChanged("WindowIndex"); }
         }
 
         public bool IsWindowIndexVisibility
         {
             get { return _isWindowIndexVisibility; }
-            set
-            {
-                _isWindowIndexVisibility = value;
-                NotifyPropertyChanged("IsWindowIndexVisibility");
-            }
+            set { _isWindowIndexVisibility = value; NotifyPropertyChanged("IsWindowIndexVisibility"); }
         }
 
         public bool IsCalibrationMode
         {
             get { return _isCalibrationMode; }
-            set
-            {
-                _isCalibrationMode = value;
-                NotifyPropertyChanged("IsCalibrationMode");
-            }
+            set { _isCalibrationMode = value; NotifyPropertyChanged("IsCalibrationMode"); }
         }
 
         /// <summary>
@@ -244,27 +183,16 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         public double CalibrationLength
         {
             get { return _calibrationLength; }
-            set
-            {
-                _calibrationLength = value;
-                NotifyPropertyChanged("CalibrationLength");
-            }
+            set { _calibrationLength = value; NotifyPropertyChanged("CalibrationLength"); }
         }
 
-        public BitmapSource ImageSource
-        {
-            get { return _imageSource; }
-        }
+        public BitmapSource ImageSource { get { return _imageSource; } }
 
-        public int ImageWidth
-        {
-            get { return _width; }
-        }
+        public int ImageWidth { get { return _width; } }
 
-        public int ImageHeight
-        {
-            get { return _height; }
-        }
+        public int ImageHeight { get { return _height; } }
+
+        public double Scale { get { return _scale; } }
 
         /// <summary>
         /// Image pixels to view pixels: the zoom, centred in the view, moved by the pan.
@@ -278,28 +206,12 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
             }
         }
 
-        public double Scale
-        {
-            get { return _scale; }
-        }
-
         /// <summary>
         /// mm per image pixel (from the file or a calibration); 0 when unknown.
         /// </summary>
-        public double PixelSpacing
-        {
-            get { return _pixelSpacing; }
-        }
+        public double PixelSpacing { get { return _pixelSpacing; } }
 
-        public IList<OverlayBase> Overlays
-        {
-            get { return _overlays; }
-        }
-
-        public OverlayBase SelectedOverlay
-        {
-            get { return _selectedOverlay; }
-        }
+        public IList<OverlayBase> Overlays { get { return _overlays; } }
 
         public ImplantObject SelectedImplant
         {
@@ -307,33 +219,8 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
             set { _selectedImplant = value; }
         }
 
-        public double WindowCenter
-        {
-            get { return _windowCenter - _pixelOffset; }
-        }
-
-        public double WindowWidth
-        {
-            get { return _windowWidth; }
-        }
-
-        public bool IsInvert
-        {
-            get { return _isInvert; }
-        }
-
-        public bool IsColorMapping
-        {
-            get { return _isColorMapping; }
-        }
-
-        public IList<ImageOperation> Operations
-        {
-            get { return _operations; }
-        }
-
         /// <summary>
-        /// Whether a shown image was changed since the last save.
+        /// Whether a shown image changed since it was last stored.
         /// </summary>
         public bool NeedSave
         {
@@ -341,7 +228,7 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         }
 
         /// <summary>
-        /// The text in the view's corner: patient, image number and window.
+        /// The view's corner text: patient, modality, image number and window.
         /// </summary>
         public string InformationText
         {
@@ -351,40 +238,47 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
                 {
                     return string.Empty;
                 }
-                string patient = _targetSeries != null && _targetSeries.Parent != null && _targetSeries.Parent.Parent != null ? _targetSeries.Parent.Parent.DisplayName : string.Empty;
-                return string.Format(CultureInfo.InvariantCulture, "{0}\n{1} {2}/{3}\nW:{4:0} L:{5:0}", patient, Modality, _instanceIndex + 1,
-                    _targetSeries != null ? _targetSeries.Count : 1, _windowWidth, WindowCenter);
+                Patient patient = _targetSeries != null && _targetSeries.Parent != null ? _targetSeries.Parent.Parent : null;
+                return string.Format(CultureInfo.InvariantCulture, "{0}\n{1} {2}/{3}\nW:{4:0} L:{5:0}", patient != null ? patient.DisplayName : string.Empty,
+                    Modality, _instanceIndex + 1, _targetSeries != null ? _targetSeries.Count : 1, _windowWidth, _windowCenter - _pixelOffset);
             }
         }
         #endregion
 
-        #region Loading
+        #region Loading and storing
         /// <summary>
         /// Keeps the state of the image being left in its Tag, then reads the new one.
         /// </summary>
         protected void SetInstance(Instance instance)
         {
-            if (instance == _targetInstance && instance != null)
+            if (instance != _targetInstance || instance == null)
             {
-                return;
+                if (_isChanged)
+                {
+                    UpdateInstanceTag();
+                }
+                _targetInstance = instance;
+                LoadImage();
             }
-            if (_targetInstance != null && _isChanged)
-            {
-                UpdateInstanceTag();
-            }
-            _targetInstance = instance;
-            LoadImage();
+            NotifyPropertyChanged("TargetSeries");
+            NotifyPropertyChanged("InstanceIndex");
         }
 
         /// <summary>
-        /// Reads the instance's file (downloading it first when there is no local copy) and
-        /// restores the state kept in its Tag.
+        /// Reads the instance's file (downloading it when there is no local copy) and restores
+        /// the state kept in its Tag.
         /// </summary>
         protected void LoadImage()
         {
             try
             {
-                ClearImage();
+                _raw = _pixels = null;
+                _width = _height = _pixelOffset = 0;
+                _imageSource = null;
+                _operations.Clear();
+                _overlays.Clear();
+                _selectedOverlay = null;
+                _isInvert = _isColorMapping = _isChanged = false;
                 if (_targetInstance == null)
                 {
                     return;
@@ -402,8 +296,8 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
                 _rawWidth = file.Columns;
                 _rawHeight = file.Rows;
                 _channels = file.SamplesPerPixel >= 3 ? 3 : 1;
-                int bitsStored = file.BitsStored > 0 ? file.BitsStored : Math.Max(8, file.BitsAllocated);
                 _raw = ImageProcessor.DecodeSamples(file.PixelData, file.BitsAllocated, file.PixelRepresentation == 1, _rawWidth * _rawHeight * _channels, out _pixelOffset);
+                int bitsStored = file.BitsStored > 0 ? file.BitsStored : Math.Max(8, file.BitsAllocated);
                 _maxValue = _pixelOffset > 0 ? 65535 : (1 << Math.Min(16, bitsStored)) - 1;
                 if (file.WindowWidth > 0)
                 {
@@ -419,6 +313,8 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
                 {
                     ImageProcessor.GetFullWindow(_raw, out _defaultCenter, out _defaultWidth);
                 }
+                _windowCenter = _defaultCenter;
+                _windowWidth = _defaultWidth;
                 // MONOCHROME1 shows the lowest values white.
                 _isInvert = file.PhotometricInterpretation == "MONOCHROME1";
                 _pixelSpacing = ReadSpacing(file.GetTagValue(0x0028, 0x0030));
@@ -426,8 +322,6 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
                 {
                     _pixelSpacing = ReadSpacing(file.GetTagValue(0x0018, 0x1164));
                 }
-                _windowCenter = _defaultCenter;
-                _windowWidth = _defaultWidth;
                 ReadTag(_targetInstance.Tag);
                 Process();
                 FitToView();
@@ -442,44 +336,23 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
             }
         }
 
-        protected void ClearImage()
-        {
-            _raw = null;
-            _pixels = null;
-            _width = _height = _rawWidth = _rawHeight = 0;
-            _imageSource = null;
-            _operations.Clear();
-            _overlays.Clear();
-            _selectedOverlay = null;
-            _isInvert = false;
-            _isColorMapping = false;
-            _pixelSpacing = 0;
-            _pixelOffset = 0;
-            _isChanged = false;
-        }
-
         protected static double ReadSpacing(string text)
         {
             double value;
-            if (!string.IsNullOrEmpty(text) && double.TryParse(text.Split('\\')[0], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
-            {
-                return value;
-            }
-            return 0;
+            return !string.IsNullOrEmpty(text) && double.TryParse(text.Split('\\')[0], NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : 0;
         }
 
         /// <summary>
         /// Copies the instance's file from the image volume to its local path.
         /// </summary>
-        protected bool Download()
+        protected void Download()
         {
-            if (_targetInstance == null || string.IsNullOrEmpty(_targetInstance.ImageServerFullPath))
+            if (_targetInstance != null && !string.IsNullOrEmpty(_targetInstance.ImageServerFullPath))
             {
-                return false;
-            }
-            lock (_targetInstance.LockObject)
-            {
-                return AdaptorDataFactory.DownloadFile(!AdministratorConfig.Handle.IsUpload, _targetInstance.ImageServerFullPath, _targetInstance.ImagePath, false);
+                lock (_targetInstance.LockObject)
+                {
+                    AdaptorDataFactory.DownloadFile(!AdministratorConfig.Handle.IsUpload, _targetInstance.ImageServerFullPath, _targetInstance.ImagePath, false);
+                }
             }
         }
 
@@ -490,11 +363,8 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         {
             try
             {
-                if (_targetInstance != null)
-                {
-                    Download();
-                    LoadImage();
-                }
+                Download();
+                LoadImage();
             }
             catch (Exception ex)
             {
@@ -507,22 +377,10 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         /// </summary>
         public void Reload()
         {
-            try
-            {
-                if (_targetInstance != null && _isChanged)
-                {
-                    UpdateInstanceTag();
-                }
-                LoadImage();
-            }
-            catch (Exception ex)
-            {
-                LogWriter.WriteException(ex);
-            }
+            UpdateInstanceTag();
+            LoadImage();
         }
-        #endregion
 
-        #region Tag
         /// <summary>
         /// Writes the view's state into the instance's Tag:
         /// &lt;Tag&gt;&lt;Windowing&gt;&lt;Width/&gt;&lt;Center/&gt;&lt;/Windowing&gt;&lt;Process/&gt;&lt;Overlays/&gt;&lt;/Tag&gt;.
@@ -531,31 +389,23 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         {
             try
             {
-                if (_targetInstance == null || _raw == null)
+                if (_targetInstance == null || _raw == null || !_isChanged)
                 {
                     return;
-                }
-                XElement overlays = new XElement("Overlays");
-                foreach (OverlayBase overlay in _overlays)
-                {
-                    overlays.Add(overlay.ToXml());
                 }
                 XElement tag = new XElement("Tag",
                     new XElement("Windowing",
                         new XElement("Width", _windowWidth.ToString(CultureInfo.InvariantCulture)),
-                        new XElement("Center", WindowCenter.ToString(CultureInfo.InvariantCulture))),
+                        new XElement("Center", (_windowCenter - _pixelOffset).ToString(CultureInfo.InvariantCulture))),
                     new XElement("Process",
                         new XAttribute("Invert", _isInvert),
                         new XAttribute("ColorMapping", _isColorMapping),
                         new XAttribute("Operations", string.Join(",", _operations)),
                         new XAttribute("PixelSpacing", _pixelSpacing.ToString(CultureInfo.InvariantCulture))),
-                    overlays);
+                    new XElement("Overlays", _overlays.Select(o => o.ToXml())));
                 _targetInstance.Tag = tag.ToString(SaveOptions.DisableFormatting);
-                if (_isChanged)
-                {
-                    _changedInstances.Add(_targetInstance);
-                    _isChanged = false;
-                }
+                _changedInstances.Add(_targetInstance);
+                _isChanged = false;
             }
             catch (Exception ex)
             {
@@ -565,12 +415,12 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
 
         protected void ReadTag(string text)
         {
-            if (string.IsNullOrEmpty(text))
-            {
-                return;
-            }
             try
             {
+                if (string.IsNullOrEmpty(text))
+                {
+                    return;
+                }
                 XElement tag = XElement.Parse(text);
                 XElement windowing = tag.Element("Windowing");
                 double value;
@@ -592,22 +442,11 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
                         _operations.Add((ImageOperation)Enum.Parse(typeof(ImageOperation), name));
                     }
                     double spacing = ReadSpacing((string)process.Attribute("PixelSpacing"));
-                    if (spacing > 0)
-                    {
-                        _pixelSpacing = spacing;
-                    }
+                    _pixelSpacing = spacing > 0 ? spacing : _pixelSpacing;
                 }
-                XElement overlays = tag.Element("Overlays");
-                if (overlays != null)
+                if (tag.Element("Overlays") != null)
                 {
-                    foreach (XElement element in overlays.Elements("Overlay"))
-                    {
-                        OverlayBase overlay = OverlayBase.FromXml(element);
-                        if (overlay != null)
-                        {
-                            _overlays.Add(overlay);
-                        }
-                    }
+                    _overlays.AddRange(tag.Element("Overlays").Elements("Overlay").Select(OverlayBase.FromXml).Where(o => o != null));
                 }
             }
             catch (Exception ex)
@@ -617,18 +456,17 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         }
 
         /// <summary>
-        /// Stores the Tag of the changed images (all changed images of the series when isAll,
-        /// else only the shown one) in the database.
+        /// Stores the Tag of the changed images in the database: all this view changed
+        /// (isAll) or only the shown one.
         /// </summary>
         public void SaveSeries(bool isAll)
         {
             try
             {
                 UpdateInstanceTag();
-                List<Instance> targets = isAll ? _changedInstances.ToList() : _changedInstances.Where(i => i == _targetInstance).ToList();
-                foreach (Instance instance in targets)
+                foreach (Instance instance in _changedInstances.Where(i => isAll || i == _targetInstance).ToList())
                 {
-                    if (DataConnector.Handle != null && DataConnector.Handle.EditInstanceTag(instance.InstanceID, instance.Tag))
+                    if (DataConnector.Handle.EditInstanceTag(instance.InstanceID, instance.Tag))
                     {
                         _changedInstances.Remove(instance);
                     }
@@ -643,7 +481,7 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
 
         #region Processing
         /// <summary>
-        /// Runs the operations over the read pixels and draws the result.
+        /// Runs the operations over the read samples and draws the result.
         /// </summary>
         protected void Process()
         {
@@ -662,7 +500,7 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         }
 
         /// <summary>
-        /// Windows the processed pixels into an 8-bit picture (grey, colour mapped or RGB).
+        /// Windows the processed samples into an 8-bit picture: grey, colour mapped or RGB.
         /// </summary>
         protected void Render()
         {
@@ -671,25 +509,13 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
                 return;
             }
             byte[] bytes = ImageProcessor.ApplyWindow(_pixels, _windowCenter, _windowWidth, _isInvert);
-            BitmapSource source;
-            if (_channels == 3)
-            {
-                source = BitmapSource.Create(_width, _height, 96, 96, PixelFormats.Rgb24, null, bytes, _width * 3);
-            }
-            else
-            {
-                BitmapPalette palette = _isColorMapping ? GetColorPalette() : null;
-                source = palette != null
-                    ? BitmapSource.Create(_width, _height, 96, 96, PixelFormats.Indexed8, palette, bytes, _width)
-                    : BitmapSource.Create(_width, _height, 96, 96, PixelFormats.Gray8, null, bytes, _width);
-            }
-            source.Freeze();
-            _imageSource = source;
+            BitmapPalette palette = _isColorMapping && _channels == 1 ? GetColorPalette() : null;
+            PixelFormat format = _channels == 3 ? PixelFormats.Rgb24 : (palette != null ? PixelFormats.Indexed8 : PixelFormats.Gray8);
+            _imageSource = BitmapSource.Create(_width, _height, 96, 96, format, palette, bytes, _width * _channels);
+            _imageSource.Freeze();
             NotifyPropertyChanged("ImageSource");
             NotifyPropertyChanged("InformationText");
         }
-
-        private static BitmapPalette _colorPalette;
 
         /// <summary>
         /// Makes the colour map be read again (after the settings changed).
@@ -700,39 +526,23 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         }
 
         /// <summary>
-        /// The named table of ColorMappingTable.xml in the config folder, stretched to 256
-        /// colours; null when the file or the table is missing.
+        /// The table named CommonConfig.ColorMappingName in ColorMappingTable.xml of the config
+        /// folder, stretched to 256 colours; null when the file or table is missing.
         /// </summary>
         protected static BitmapPalette GetColorPalette()
         {
-            if (_colorPalette != null)
-            {
-                return _colorPalette;
-            }
             try
             {
                 string path = Path.Combine(CommonConfig.Handle.ConfigPath, "ColorMappingTable.xml");
-                if (!File.Exists(path))
+                if (_colorPalette == null && File.Exists(path))
                 {
-                    LogWriter.WriteLog(LogWriter.LOG_TYPE.WARNING, "Color mapping table missing - " + path);
-                    return null;
+                    XElement table = XElement.Load(path).Elements("Table").FirstOrDefault(t => (string)t.Attribute("Name") == CommonConfig.Handle.ColorMappingName);
+                    List<Color> colors = table == null ? new List<Color>() : table.Elements().Select(e => (Color)ColorConverter.ConvertFromString(e.Attribute("Value").Value)).ToList();
+                    if (colors.Count > 0)
+                    {
+                        _colorPalette = new BitmapPalette(Enumerable.Range(0, 256).Select(i => colors[i * colors.Count / 256]).ToList());
+                    }
                 }
-                XElement table = XElement.Load(path).Elements("Table").FirstOrDefault(t => (string)t.Attribute("Name") == CommonConfig.Handle.ColorMappingName);
-                if (table == null)
-                {
-                    return null;
-                }
-                List<Color> colors = table.Elements().Select(e => (Color)ColorConverter.ConvertFromString(e.Attribute("Value").Value)).ToList();
-                if (colors.Count == 0)
-                {
-                    return null;
-                }
-                List<Color> stretched = new List<Color>();
-                for (int i = 0; i < 256; i++)
-                {
-                    stretched.Add(colors[i * colors.Count / 256]);
-                }
-                _colorPalette = new BitmapPalette(stretched);
             }
             catch (Exception ex)
             {
@@ -750,16 +560,9 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
             {
                 return;
             }
-            foreach (OverlayBase overlay in _overlays)
-            {
-                for (int i = 0; i < overlay.Points.Count; i++)
-                {
-                    double x = overlay.Points[i].X;
-                    double y = overlay.Points[i].Y;
-                    ImageProcessor.MapPoint(operation, ref x, ref y, _width, _height);
-                    overlay.Points[i] = new Point(x, y);
-                }
-            }
+            int width = _width;
+            int height = _height;
+            MapOverlays((x, y) => { ImageProcessor.MapPoint(operation, ref x, ref y, width, height); return new Point(x, y); });
             _operations.Add(operation);
             _pixels = ImageProcessor.Apply(operation, _pixels, ref _width, ref _height, _channels, _maxValue);
             _isChanged = true;
@@ -769,6 +572,17 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
                 FitToView();
             }
             NotifyImageChanged();
+        }
+
+        protected void MapOverlays(Func<double, double, Point> map)
+        {
+            foreach (OverlayBase overlay in _overlays)
+            {
+                for (int i = 0; i < overlay.Points.Count; i++)
+                {
+                    overlay.Points[i] = map(overlay.Points[i].X, overlay.Points[i].Y);
+                }
+            }
         }
 
         public void Rotate() { AddOperation(ImageOperation.Rotate); }
@@ -790,11 +604,7 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
 
         public void ColorMapping()
         {
-            if (_channels == 3)
-            {
-                return;
-            }
-            _isColorMapping = !_isColorMapping;
+            _isColorMapping = !_isColorMapping && _channels == 1;
             _isChanged = true;
             Render();
         }
@@ -804,16 +614,11 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         /// </summary>
         public void InitializeProcess()
         {
-            if (_raw == null)
-            {
-                return;
-            }
             _operations.RemoveAll(o => o == ImageOperation.Median || o == ImageOperation.Sharpen);
-            _isInvert = false;
-            _isColorMapping = false;
+            _isInvert = _isColorMapping = false;
             _windowCenter = _defaultCenter;
             _windowWidth = _defaultWidth;
-            _isChanged = true;
+            _isChanged = _raw != null;
             Process();
         }
 
@@ -826,27 +631,14 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
             {
                 return;
             }
-            List<ImageOperation> operations = _operations.ToList();
-            int width = _width;
-            int height = _height;
-            for (int index = operations.Count - 1; index >= 0; index--)
+            for (int index = _operations.Count - 1; index >= 0; index--)
             {
-                if (operations[index] == ImageOperation.Rotate)
-                {
-                    int temp = width;
-                    width = height;
-                    height = temp;
-                }
-                foreach (OverlayBase overlay in _overlays)
-                {
-                    for (int i = 0; i < overlay.Points.Count; i++)
-                    {
-                        double x = overlay.Points[i].X;
-                        double y = overlay.Points[i].Y;
-                        ImageProcessor.UnmapPoint(operations[index], ref x, ref y, width, height);
-                        overlay.Points[i] = new Point(x, y);
-                    }
-                }
+                ImageOperation operation = _operations[index];
+                int width = operation == ImageOperation.Rotate ? _height : _width;
+                int height = operation == ImageOperation.Rotate ? _width : _height;
+                MapOverlays((x, y) => { ImageProcessor.UnmapPoint(operation, ref x, ref y, width, height); return new Point(x, y); });
+                _width = width;
+                _height = height;
             }
             _operations.Clear();
             InitializeProcess();
@@ -862,14 +654,14 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         }
 
         /// <summary>
-        /// The view tells its size so the image can be fitted.
+        /// The view tells its size; the image is fitted the first time.
         /// </summary>
         public void SetViewSize(double width, double height)
         {
-            bool first = _viewWidth <= 0 || _viewHeight <= 0;
+            bool isFirst = _viewWidth <= 0 || _viewHeight <= 0;
             _viewWidth = width;
             _viewHeight = height;
-            if (first)
+            if (isFirst)
             {
                 FitToView();
             }
@@ -888,7 +680,7 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         }
 
         /// <summary>
-        /// Fits the image's width to the view's width.
+        /// Fits the image's width to the view's.
         /// </summary>
         public void HorizontalFiton()
         {
@@ -899,7 +691,7 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         }
 
         /// <summary>
-        /// Fits the image's height to the view's height.
+        /// Fits the image's height to the view's.
         /// </summary>
         public void VerticalFiton()
         {
@@ -930,7 +722,8 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         public void ZoomBy(double factor)
         {
             Point offset = GetOffset();
-            ZoomAt(_scale * factor, new Point(_viewWidth / 2, _viewHeight / 2), new Point((_viewWidth / 2 - offset.X) / _scale, (_viewHeight / 2 - offset.Y) / _scale));
+            Point center = new Point(_viewWidth / 2, _viewHeight / 2);
+            ZoomAt(_scale * factor, center, new Point((center.X - offset.X) / _scale, (center.Y - offset.Y) / _scale));
         }
 
         /// <summary>
@@ -939,9 +732,7 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         protected void ZoomAt(double scale, Point view, Point image)
         {
             scale = Math.Max(0.02, Math.Min(50, scale));
-            double offsetX = view.X - image.X * scale;
-            double offsetY = view.Y - image.Y * scale;
-            SetZoom(scale, offsetX - (_viewWidth - _width * scale) / 2, offsetY - (_viewHeight - _height * scale) / 2);
+            SetZoom(scale, view.X - image.X * scale - (_viewWidth - _width * scale) / 2, view.Y - image.Y * scale - (_viewHeight - _height * scale) / 2);
         }
 
         public void Magnify(Point image, Point view)
@@ -964,10 +755,6 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         /// </summary>
         public void AdjustWindow(double dx, double dy)
         {
-            if (_pixels == null)
-            {
-                return;
-            }
             double step = Math.Max(1, (_maxValue + 1) / 512.0);
             _windowWidth = Math.Max(1, _windowWidth + dx * step);
             _windowCenter += dy * step;
@@ -983,28 +770,17 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
 
         #region Overlays
         /// <summary>
-        /// A new overlay of the type in the chosen brush and thickness; null for an implant
-        /// when no implant model is chosen.
+        /// A new overlay in the chosen brush and thickness; null for an implant when no implant
+        /// model is chosen.
         /// </summary>
         public OverlayBase CreateOverlay(OverlayTypes overlayType)
         {
-            OverlayBase overlay;
-            if (overlayType == OverlayTypes.Implant)
+            if (overlayType == OverlayTypes.Implant && _selectedImplant == null)
             {
-                if (_selectedImplant == null)
-                {
-                    return null;
-                }
-                overlay = new ImplantOverlay(_selectedImplant);
+                return null;
             }
-            else if (overlayType == OverlayTypes.Text)
-            {
-                overlay = new TextOverlay(string.Empty);
-            }
-            else
-            {
-                overlay = new OverlayBase(overlayType);
-            }
+            OverlayBase overlay = overlayType == OverlayTypes.Implant ? new ImplantOverlay(_selectedImplant)
+                : overlayType == OverlayTypes.Text ? new TextOverlay(string.Empty) : new OverlayBase(overlayType);
             overlay.ObjectBrush = _objectBrush;
             overlay.ObjectThickness = _objectThickness;
             return overlay;
@@ -1012,51 +788,42 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
 
         public void AddOverlay(OverlayBase overlay)
         {
-            if (_raw == null || overlay == null)
+            if (_raw != null && overlay != null)
             {
-                return;
-            }
-            _overlays.Add(overlay);
-            _isChanged = true;
-            RefreshOverlays();
-        }
-
-        public void RemoveOverlay(OverlayBase overlay)
-        {
-            if (overlay != null && _overlays.Remove(overlay))
-            {
-                if (_selectedOverlay == overlay)
-                {
-                    _selectedOverlay = null;
-                }
+                _overlays.Add(overlay);
                 _isChanged = true;
                 RefreshOverlays();
             }
         }
 
+        public void RemoveOverlay(OverlayBase overlay)
+        {
+            RemoveOverlays(o => o == overlay);
+        }
+
         /// <summary>
-        /// A drawn overlay is complete: a calibration line sets the pixel spacing, the others
-        /// become the selection.
+        /// A drawn overlay is complete: a calibration line sets the pixel spacing from
+        /// CalibrationLength, the others become the selection.
         /// </summary>
         public void OverlayFinished(OverlayBase overlay)
         {
-            if (overlay.OverlayType == OverlayTypes.Calibration)
+            if (overlay.OverlayType != OverlayTypes.Calibration)
             {
-                RemoveOverlay(overlay);
-                double spacing = MeasureGeometry.CalibrationSpacing(MeasureGeometry.PathLength(overlay.GetCoordinates()), _calibrationLength);
-                if (spacing > 0)
-                {
-                    _pixelSpacing = spacing;
-                    _isChanged = true;
-                    RefreshOverlays();
-                    if (CalibrationApplied != null)
-                    {
-                        CalibrationApplied();
-                    }
-                }
+                Select(overlay);
                 return;
             }
-            Select(overlay);
+            RemoveOverlay(overlay);
+            double spacing = MeasureGeometry.CalibrationSpacing(MeasureGeometry.PathLength(overlay.GetCoordinates()), _calibrationLength);
+            if (spacing > 0)
+            {
+                _pixelSpacing = spacing;
+                _isChanged = true;
+                RefreshOverlays();
+                if (CalibrationApplied != null)
+                {
+                    CalibrationApplied();
+                }
+            }
         }
 
         protected void Select(OverlayBase overlay)
@@ -1078,22 +845,12 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         }
 
         /// <summary>
-        /// Selects the overlay nearest the point (within 8 view pixels), or none.
+        /// Selects the overlay nearest the point within 8 view pixels, or none.
         /// </summary>
         public void SelectOverlayAt(Point image)
         {
-            OverlayBase nearest = null;
-            double best = 8 / _scale;
-            foreach (OverlayBase overlay in _overlays)
-            {
-                double distance = overlay.DistanceTo(image);
-                if (distance <= best)
-                {
-                    best = distance;
-                    nearest = overlay;
-                }
-            }
-            Select(nearest);
+            OverlayBase nearest = _overlays.OrderBy(o => o.DistanceTo(image)).FirstOrDefault();
+            Select(nearest != null && nearest.DistanceTo(image) <= 8 / _scale ? nearest : null);
         }
 
         public void MoveSelectedOverlay(double dx, double dy)
@@ -1111,11 +868,7 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         /// </summary>
         public void InitializeMeasure(bool isClear)
         {
-            if (isClear)
-            {
-                RemoveOverlays(o => o.IsMeasure);
-            }
-            RefreshOverlays();
+            RemoveOverlays(o => isClear && o.IsMeasure);
         }
 
         public void InitializeAnnotation()
@@ -1125,7 +878,7 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
 
         public void DeleteSelectedOverlay()
         {
-            RemoveOverlay(_selectedOverlay);
+            RemoveOverlays(o => o == _selectedOverlay);
         }
 
         public void DeleteAllOverlays()
@@ -1133,41 +886,44 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
             RemoveOverlays(o => true);
         }
 
-        protected void RemoveOverlays(Func<OverlayBase, bool> match)
+        protected void RemoveOverlays(Predicate<OverlayBase> match)
         {
-            if (_overlays.RemoveAll(o => match(o)) > 0)
+            if (_overlays.RemoveAll(match) > 0)
             {
-                if (!_overlays.Contains(_selectedOverlay))
-                {
-                    _selectedOverlay = null;
-                }
+                _selectedOverlay = _overlays.Contains(_selectedOverlay) ? _selectedOverlay : null;
                 _isChanged = true;
             }
             RefreshOverlays();
         }
 
         /// <summary>
-        /// The brush for new overlays and the selected one.
+        /// The brush of new overlays and of the selected one.
         /// </summary>
         public void SetObjectBrush(Brush brush)
         {
-            _objectBrush = brush ?? _objectBrush;
-            if (_selectedOverlay != null && brush != null)
+            if (brush != null)
             {
-                _selectedOverlay.ObjectBrush = brush;
-                _isChanged = true;
-                RefreshOverlays();
+                _objectBrush = brush;
+                if (_selectedOverlay != null)
+                {
+                    _selectedOverlay.ObjectBrush = brush;
+                    _isChanged = true;
+                    RefreshOverlays();
+                }
             }
         }
 
         public void SetObjectThickness(double thickness)
         {
-            _objectThickness = thickness > 0 ? thickness : _objectThickness;
-            if (_selectedOverlay != null && thickness > 0)
+            if (thickness > 0)
             {
-                _selectedOverlay.ObjectThickness = thickness;
-                _isChanged = true;
-                RefreshOverlays();
+                _objectThickness = thickness;
+                if (_selectedOverlay != null)
+                {
+                    _selectedOverlay.ObjectThickness = thickness;
+                    _isChanged = true;
+                    RefreshOverlays();
+                }
             }
         }
 
@@ -1182,8 +938,8 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
 
         #region Mouse (from the view)
         /// <summary>
-        /// A press in the view: selects the view, opens full screen on a double click with the
-        /// non-drawing tools, else passes it to the mouse action.
+        /// A press selects the view; a double click opens full screen unless a drawing tool is
+        /// chosen; else the mouse action gets it.
         /// </summary>
         public void OnMouseDown(Point image, Point view, int clickCount)
         {
@@ -1193,16 +949,14 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
                 {
                     ViewSelected(this);
                 }
-                if (_raw == null || _mouseAction == null)
-                {
-                    return;
-                }
                 if (clickCount > 1 && !(_mouseAction is DrawingMouseAction) && FullScreenCall != null)
                 {
                     FullScreenCall();
-                    return;
                 }
-                _mouseAction.MouseDown(this, image, view, clickCount);
+                else if (_raw != null && _mouseAction != null)
+                {
+                    _mouseAction.MouseDown(this, image, view, clickCount);
+                }
             }
             catch (Exception ex)
             {
@@ -1242,16 +996,9 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
 
         public void OnRightClick()
         {
-            try
+            if (_mouseAction != null)
             {
-                if (_mouseAction != null)
-                {
-                    _mouseAction.RightClick(this);
-                }
-            }
-            catch (Exception ex)
-            {
-                LogWriter.WriteException(ex);
+                _mouseAction.RightClick(this);
             }
         }
         #endregion
@@ -1276,12 +1023,10 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
 
         protected void NotifyImageChanged()
         {
-            NotifyPropertyChanged("ImageSource");
-            NotifyPropertyChanged("ImageWidth");
-            NotifyPropertyChanged("ImageHeight");
-            NotifyPropertyChanged("ImageTransform");
-            NotifyPropertyChanged("InformationText");
-            NotifyPropertyChanged("TargetInstance");
+            foreach (string name in new string[] { "ImageSource", "ImageWidth", "ImageHeight", "ImageTransform", "InformationText", "TargetInstance" })
+            {
+                NotifyPropertyChanged(name);
+            }
             RefreshOverlays();
         }
 
@@ -1292,7 +1037,9 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
             FullScreenCall = null;
             CalibrationApplied = null;
             OverlaysChanged = null;
-            ClearImage();
+            _raw = _pixels = null;
+            _imageSource = null;
+            _overlays.Clear();
             _targetInstance = null;
             _targetSeries = null;
         }

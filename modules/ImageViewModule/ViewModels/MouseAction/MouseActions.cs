@@ -63,38 +63,21 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.MouseAction
     }
 
     /// <summary>
-    /// Dragging right widens the window, dragging down raises its center.
+    /// Window level (dragging right widens the window, down raises its centre), panning and
+    /// zooming (dragging up zooms in).
     /// </summary>
-    public class WindowLevelMouseAction : MouseActionBase
+    public class DragMouseAction : MouseActionBase
     {
-        public WindowLevelMouseAction() : base(MouseActionType.WindowLevel) { }
+        public DragMouseAction(MouseActionType mouseActionType) : base(mouseActionType) { }
 
         protected override void Drag(BaseImageViewModel viewModel, double dx, double dy, Point image)
         {
-            viewModel.AdjustWindow(dx, dy);
-        }
-    }
-
-    public class PanningMouseAction : MouseActionBase
-    {
-        public PanningMouseAction() : base(MouseActionType.Panning) { }
-
-        protected override void Drag(BaseImageViewModel viewModel, double dx, double dy, Point image)
-        {
-            viewModel.Pan(dx, dy);
-        }
-    }
-
-    /// <summary>
-    /// Dragging up zooms in, dragging down zooms out.
-    /// </summary>
-    public class ZoomingMouseAction : MouseActionBase
-    {
-        public ZoomingMouseAction() : base(MouseActionType.Zooming) { }
-
-        protected override void Drag(BaseImageViewModel viewModel, double dx, double dy, Point image)
-        {
-            viewModel.ZoomBy(Math.Pow(1.01, -dy));
+            switch (_mouseActionType)
+            {
+                case MouseActionType.Panning: viewModel.Pan(dx, dy); break;
+                case MouseActionType.Zooming: viewModel.ZoomBy(Math.Pow(1.01, -dy)); break;
+                default: viewModel.AdjustWindow(dx, dy); break;
+            }
         }
     }
 
@@ -293,11 +276,9 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.MouseAction
             switch (mouseActionType)
             {
                 case MouseActionType.WindowLevel:
-                    return new WindowLevelMouseAction();
                 case MouseActionType.Panning:
-                    return new PanningMouseAction();
                 case MouseActionType.Zooming:
-                    return new ZoomingMouseAction();
+                    return new DragMouseAction(mouseActionType);
                 case MouseActionType.Magnify:
                     return new MagnifyMouseAction();
                 case MouseActionType.Selecting:
