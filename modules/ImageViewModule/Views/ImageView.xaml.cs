@@ -75,7 +75,6 @@ namespace Ray.Aproject.ImageViewModule.Views
         {
             if (_viewModel != null)
             {
-                Focus();
                 CaptureMouse();
                 _viewModel.OnMouseDown(e.GetPosition(_overlayCanvas), e.GetPosition(this), e.ClickCount);
             }

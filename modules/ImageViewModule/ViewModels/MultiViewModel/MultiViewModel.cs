@@ -150,7 +150,7 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.MultiViewModel
                 {
                     long seriesID = view.TargetSeries.SeriesID;
                     int index = view.InstanceIndex;
-                    view.UpdateInstanceTag();
+                    view.SaveSeries(true);
                     Series series = patient.SelectMany(s => s).FirstOrDefault(s => s.SeriesID == seriesID && s.Count > 0);
                     view.TargetSeries = series;
                     if (series != null && index >= 0)

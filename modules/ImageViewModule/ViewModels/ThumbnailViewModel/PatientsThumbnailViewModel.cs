@@ -83,11 +83,6 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.ThumbnailViewModel
         {
             get { return _windowCount; }
         }
-
-        public bool IsInstanceThumbnail
-        {
-            get { return CommonConfig.Handle.ThumbnailType == ThumbnailType.INSTANCE; }
-        }
         #endregion
 
         #region Patients
