@@ -685,11 +685,11 @@ namespace Ray.Aproject.SmartDent
                     // Sensor edits go to acquisition with the existing series ID, so acquired
                     // images are tied to that series. Edit types other than Sensor and Camera are
                     // ignored.
-                    this.AcquisitionFMXEvent(patient, series.SeriesID, false);
+                    this.AcquisitionFMXEvent(patient, series.SeriesID.ToString(), false);
                 }
                 else if (editType == ConfigModule.EDITDICOMFILETYPE.Camera)
                 {
-                    this.AcquisitionCameraEvent(patient, series.SeriesID);
+                    this.AcquisitionCameraEvent(patient, series.SeriesID.ToString());
                 }
 
 
