@@ -28,7 +28,6 @@ namespace Ray.Aproject.SmartDent
     using Ray.Aproject.UtilityModule;
     using Ray.Aproject.WebServiceAdaptorModule;
     using Ray.Aproject.WebServiceAdaptorModule.WebService;
-    using Ray.Aproject.ImageViewModule.ViewModels.Implant;
     using System.Windows.Threading;
 
     internal partial class MainWindowModel : INotifyPropertyChanged

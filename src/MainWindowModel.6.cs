@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 
 using Ray.Aproject.DicomAdaptorModule.Data;
-using Ray.Aproject.ImageViewModule.Data;
 using Ray.Aproject.ImageViewModule.ViewModels;
 using Ray.Aproject.ImageViewModule.ViewModels.FMXViewModel;
 using Ray.Aproject.ImageViewModule.ViewModels.FullScreenViewModel;

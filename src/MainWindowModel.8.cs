@@ -6,7 +6,6 @@ using Ray.Aproject.ExportViewModule.ViewModels;
 using Ray.Aproject.ExportViewModule.Views;
 using Ray.Aproject.DataStructureModule;
 using Ray.Aproject.ImageViewModule.ViewModels;
-using Ray.Aproject.ImageViewModule.ViewModels.TagViewModel;
 using Ray.Aproject.ImageViewModule.ViewModels.ThumbnailViewModel;
 using Ray.Aproject.ImportViewModule;
 using Ray.Aproject.ImportViewModule.ViewModels;

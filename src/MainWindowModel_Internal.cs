@@ -22,12 +22,9 @@ namespace Ray.Aproject.SmartDent
     using Ray.Aproject.ImageViewModule.Objects;
     using Ray.Aproject.ImageViewModule.ViewModels;
     using Ray.Aproject.ImageViewModule.ViewModels.FMXViewModel;
-    using Ray.Aproject.ImageViewModule.ViewModels.EditingImgViewModel;
     using Ray.Aproject.ImageViewModule.ViewModels.FullScreenViewModel;
-    using Ray.Aproject.ImageViewModule.ViewModels.MeasureViewModel;
     using Ray.Aproject.ImageViewModule.ViewModels.MultiViewModel;
     using Ray.Aproject.ImageViewModule.ViewModels.ThumbnailViewModel;
-    using Ray.Aproject.ImageViewModule.ImageDocument;
     using Ray.Aproject.LogModule;
     using Ray.Aproject.UtilityModule;
     using Ray.Aproject.WebServiceAdaptorModule;
