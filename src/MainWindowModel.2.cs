@@ -575,7 +575,7 @@ namespace Ray.Aproject.SmartDent
 								bool result = false;
 
 								// Server 설정이면
-								if (CommonConfig.Handle.SelectedRIOViewType == RIOVIEWTYPE.SERVERVIEW)
+								if (CommonConfig.Handle.SelectedRIOViewType == RIOVIEWTYPE.RIOVIEWCLIENT)
 								{
 									// Server IP가 셋팅된 상태이면
 									if (string.IsNullOrEmpty(CommonConfig.Handle.WebServerIP) == false)

@@ -910,7 +910,7 @@ namespace Ray.Aproject.SmartDent
                 DataConnector.Instance.CreateService(CommonConfig.Handle.SelectedServiceType.Value);
                 #endregion
 
-                if (CommonConfig.Handle.SelectedRIOViewType == RIOVIEWTYPE.RIOVIEW)
+                if (CommonConfig.Handle.SelectedRIOViewType == RIOVIEWTYPE.RIOVIEWSERVER)
                 {
                     //sqlite공유개념(dcs9.0사용하는 서버전용)
                     UtilityModule.WindowsShare.SharingSQLite();

@@ -95,7 +95,7 @@ namespace Ray.Aproject.WebServiceAdaptorModule
             get
             {
                 RIOVIEWTYPE type = CommonConfig.Handle.SelectedRIOViewType;
-                return type == RIOVIEWTYPE.RIOVIEWCLIENT || type == RIOVIEWTYPE.SERVERVIEW;
+                return type == RIOVIEWTYPE.RIOVIEWCLIENT;
             }
         }
 

@@ -9,6 +9,7 @@ using Xunit;
 
 namespace RIOView.Tests
 {
+    [Collection("CommonConfig")]
     public class ConfigTests
     {
         private static string NewFolder()

@@ -7,6 +7,7 @@ using Xunit;
 
 namespace RIOView.Tests
 {
+    [Collection("CommonConfig")]
     public class ResourceTests
     {
         private static readonly object _lock = new object();

@@ -9,7 +9,7 @@ namespace Ray.Aproject.WebServiceAdaptorModule.WebService
 {
     /// <summary>
     /// Checks that the data service in use (DataConnector.CurrentServiceType) answers. A client
-    /// (RIOVIEWCLIENT, SERVERVIEW) checks the server at ip with the given user and password (empty ones take
+    /// (RIOVIEWCLIENT) checks the server at ip with the given user and password (empty ones take
     /// DatabaseConfig's); the other types check this machine's own database, which is made when missing.
     /// </summary>
     public class ServerConnection
@@ -40,7 +40,7 @@ namespace Ray.Aproject.WebServiceAdaptorModule.WebService
 
             try
             {
-                bool isClient = type == RIOVIEWTYPE.RIOVIEWCLIENT || type == RIOVIEWTYPE.SERVERVIEW;
+                bool isClient = type == RIOVIEWTYPE.RIOVIEWCLIENT;
                 SERVICETYPE service = DataConnector.CurrentServiceType;
                 DbConnection connection;
 
