@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 
 using Ray.Aproject.ConfigModule;
 using Ray.Aproject.ImportViewModule.ViewModels;
@@ -14,7 +13,7 @@ namespace Ray.Aproject.ImportViewModule
     /// <summary>
     /// The import screen: its DICOM import, whose finished studies it passes on through ImporCompletedtEvent.
     /// </summary>
-    public class ImportViewModel : INotifyPropertyChanged, IDisposable
+    public class ImportViewModel : IDisposable
     {
         #region Field
         private DicomImportViewModel _dicomImportViewModel = null;
@@ -22,7 +21,6 @@ namespace Ray.Aproject.ImportViewModule
 
         #region Event
         public event ImportCompletedEventHandler ImporCompletedtEvent;
-        public event PropertyChangedEventHandler PropertyChanged;
         #endregion
 
         #region Constructor
@@ -71,14 +69,6 @@ namespace Ray.Aproject.ImportViewModule
             catch (Exception ex)
             {
                 LogWriter.WriteException(ex);
-            }
-        }
-
-        public void NotifyPropertyChanged(string propertyName)
-        {
-            if (PropertyChanged != null)
-            {
-                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
         }
         #endregion

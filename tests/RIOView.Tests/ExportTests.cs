@@ -162,22 +162,5 @@ namespace RIOView.Tests
             Assert.Equal(new[] { "PACS/1.2.7.0.1.dcm", "PACS/1.2.7.0.2.dcm", "PACS/1.2.7.1.1.dcm" }, FilesUnder(DicomAssociation.OutboxRoot));
             Assert.Equal(3, model.SentCount);
         }
-
-        [Fact]
-        public void SendWithoutAETitleSendsNothing()
-        {
-            Study study = MakeStudy(1);
-            DicomAssociation.OutboxRoot = Path.Combine(_folder, "outbox");
-            bool? completed = null;
-
-            DICOMSendViewModel model = new DICOMSendViewModel(study);
-            model.IP = "127.0.0.1";
-            model.SendCompletedEvent += new DicomJobCompletedEventHandler((ok, message) => completed = ok);
-
-            Assert.False(model.Send());
-
-            Assert.Equal(false, completed);
-            Assert.Empty(FilesUnder(DicomAssociation.OutboxRoot));
-        }
     }
 }

@@ -55,11 +55,10 @@ namespace Ray.Aproject.ExportViewModule.ExportManagers
         }
 
         /// <summary>
-        /// Copies every image of the series into targetFolder\patient\study\series\.
+        /// Copies every image of the series into targetFolder\patient\study\series\ (one export per manager).
         /// </summary>
         public ExportResult Export(IList<Series> seriesList, string targetFolder)
         {
-            _isCancelled = false;
             _errorMessage = null;
 
             try

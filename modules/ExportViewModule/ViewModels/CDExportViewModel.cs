@@ -214,6 +214,8 @@ namespace Ray.Aproject.ExportViewModule.ViewModels
                 {
                     return;
                 }
+                // Made here, so a cancel right after the click reaches the export.
+                _exportManager = new CDExportManager();
                 IsNotRunning = false;
                 Thread thread = new Thread(new ThreadStart(() => Export()));
                 thread.IsBackground = true;
@@ -233,20 +235,21 @@ namespace Ray.Aproject.ExportViewModule.ViewModels
         {
             ExportResult result = ExportResult.Failed;
             string message = null;
+            CDExportManager manager = _exportManager ?? new CDExportManager();
 
             try
             {
+                _exportManager = manager;
                 IsNotRunning = false;
 
                 string target = _isCD ? Environment.GetFolderPath(Environment.SpecialFolder.CDBurning) : _exportPath;
                 List<Series> list = new List<Series>(_exportSeriesList);
 
-                _exportManager = new CDExportManager();
-                _exportManager.ExportProgressEvent += new ExportProgressEventHandler(ExportProgress);
+                manager.ExportProgressEvent += new ExportProgressEventHandler(ExportProgress);
                 ExportedCount = 0;
 
-                result = _exportManager.Export(list, target);
-                message = _exportManager.ErrorMessage;
+                result = manager.Export(list, target);
+                message = manager.ErrorMessage;
             }
             catch (Exception ex)
             {
@@ -255,10 +258,8 @@ namespace Ray.Aproject.ExportViewModule.ViewModels
             }
             finally
             {
-                if (_exportManager != null)
-                {
-                    _exportManager.ExportProgressEvent -= new ExportProgressEventHandler(ExportProgress);
-                }
+                manager.ExportProgressEvent -= new ExportProgressEventHandler(ExportProgress);
+                _exportManager = null;
                 IsNotRunning = true;
             }
 
@@ -277,7 +278,7 @@ namespace Ray.Aproject.ExportViewModule.ViewModels
             try
             {
                 CDExportManager manager = _exportManager;
-                if (manager != null && !_isNotRunning)
+                if (manager != null)
                 {
                     manager.Cancel();
                 }

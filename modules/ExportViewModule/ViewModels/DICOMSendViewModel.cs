@@ -43,11 +43,6 @@ namespace Ray.Aproject.ExportViewModule.ViewModels
         #endregion
 
         #region Property
-        public Study TargetStudy
-        {
-            get { return _study; }
-        }
-
         public string AETitle
         {
             get { return _aeTitle; }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Windows.Media;
 
 using Ray.Aproject.ConfigModule;
@@ -14,16 +13,12 @@ namespace Ray.Aproject.ExportViewModule.ViewModels
     /// The print preview of the FMX view: the images in the FMX layout's slots (rows x columns, as
     /// the FMX view shows them), printed on a Windows printer by FMXPrintView.
     /// </summary>
-    public class FMXPrintViewModel : INotifyPropertyChanged, IDisposable
+    public class FMXPrintViewModel : IDisposable
     {
         #region Field
         protected List<ImageSource> _images = new List<ImageSource>();
         protected int _rows = 1;
         protected int _columns = 1;
-        #endregion
-
-        #region Event
-        public event PropertyChangedEventHandler PropertyChanged;
         #endregion
 
         #region Constructor
@@ -68,14 +63,6 @@ namespace Ray.Aproject.ExportViewModule.ViewModels
         {
             _images.Clear();
         }
-
-        public void NotifyPropertyChanged(string propertyName)
-        {
-            if (PropertyChanged != null)
-            {
-                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
-            }
-        }
         #endregion
 
         #region Protected Method
@@ -104,10 +91,6 @@ namespace Ray.Aproject.ExportViewModule.ViewModels
                     }
                     _images.Add(source);
                 }
-
-                NotifyPropertyChanged("Rows");
-                NotifyPropertyChanged("Columns");
-                NotifyPropertyChanged("Images");
             }
             catch (Exception ex)
             {

@@ -47,7 +47,7 @@ namespace Ray.Aproject.ImportViewModule.Data
         }
 
         /// <summary>
-        /// The studies (patient index, study index) that the last Import added images to, each once.
+        /// The studies (patient index, study index) of the series the last Import went through, each once.
         /// </summary>
         public List<KeyValuePair<long, long>> ImportedStudies
         {
@@ -209,7 +209,6 @@ namespace Ray.Aproject.ImportViewModule.Data
                 patient.PatientName = item.PatientName;
                 patient.PatientSex = ToPatientSex(item.PatientSex);
                 patient.PatientBirth = item.PatientBirth;
-                patient.RegistrationDate = DateTime.Now;
                 if (!db.AddPatient(patient, null, ref patientIndex))
                 {
                     return Fail("The patient could not be added.");
@@ -308,10 +307,6 @@ namespace Ray.Aproject.ImportViewModule.Data
                     instance.ImagePath = relative;
                     instance.BodyPartExamined = dicom.BodyPartExamined;
                     instance.AcquisitionDate = RayDataConvert.ConvertToDateTime(dicom.SeriesDate);
-                    if (dicom.WindowWidth > 0)
-                    {
-                        instance.Tag = string.Format(CultureInfo.InvariantCulture, "<Tag><Windowing><Width>{0}</Width><Center>{1}</Center></Windowing></Tag>", dicom.WindowWidth, dicom.WindowCenter);
-                    }
 
                     long instanceID = -1;
                     if (!db.AddInstance(instance, ref instanceID))
@@ -337,7 +332,10 @@ namespace Ray.Aproject.ImportViewModule.Data
             return false;
         }
 
-        private static int? ToPatientSex(string code)
+        /// <summary>
+        /// The stored sex of a DICOM code; a missing or unknown code is stored as Unknown, never -1.
+        /// </summary>
+        private static int ToPatientSex(string code)
         {
             switch ((code ?? string.Empty).Trim().ToUpper())
             {
@@ -348,7 +346,7 @@ namespace Ray.Aproject.ImportViewModule.Data
                 case "O":
                     return (int)PatientSex.Other;
                 default:
-                    return null;
+                    return (int)PatientSex.Unknown;
             }
         }
 

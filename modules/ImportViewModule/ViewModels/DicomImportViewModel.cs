@@ -31,7 +31,7 @@ namespace Ray.Aproject.ImportViewModule.ViewModels
 
         #region Event
         /// <summary>
-        /// Raised once for every study that received images.
+        /// Raised once for every study of the imported series (new or already there), so an open patient reloads it.
         /// </summary>
         public event ImportCompletedEventHandler ImportCompletedEvent;
         /// <summary>
