@@ -168,8 +168,6 @@ namespace Ray.Aproject.WebServiceAdaptorModule
 
                     Instance instance = new Instance();
                     instance.InstanceID = info.InstanceID;
-                    instance.SeriesID = info.SeriesID;
-                    instance.SOPInstanceUID = info.SOPInstanceUID;
                     instance.InstanceNumber = info.InstanceNumber;
                     instance.BodyPartExamined = info.BodyPartExamined ?? series.BodyPartExamined;
                     instance.AcquisitionDate = info.AcquisitionDate;
@@ -271,7 +269,7 @@ namespace Ray.Aproject.WebServiceAdaptorModule
         /// <summary>
         /// Whether the image volume is reached as it is stored (this machine is the server, no upload).
         /// </summary>
-        public static bool IsLocalStorage
+        internal static bool IsLocalStorage
         {
             get { return !AdministratorConfig.Handle.IsUpload; }
         }
@@ -279,7 +277,7 @@ namespace Ray.Aproject.WebServiceAdaptorModule
         /// <summary>
         /// The active image volume (VolumeState 1), null when there is none.
         /// </summary>
-        public static VolumeInformation GetActiveVolume()
+        internal static VolumeInformation GetActiveVolume()
         {
             VolumeInformation find = new VolumeInformation();
             find.VolumeState = 1;
@@ -295,7 +293,7 @@ namespace Ray.Aproject.WebServiceAdaptorModule
         /// The path this machine opens for a path in the volume: relative paths are put under the active volume,
         /// and on a client a drive path of the server goes through the server's administrative share.
         /// </summary>
-        public static string GetStoragePath(string path, bool isLocal)
+        internal static string GetStoragePath(string path, bool isLocal)
         {
             if (string.IsNullOrEmpty(path))
             {

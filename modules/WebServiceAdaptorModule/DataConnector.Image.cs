@@ -12,7 +12,7 @@ namespace Ray.Aproject.WebServiceAdaptorModule
     {
         #region Study, series and image
 
-        private const string InstanceColumns = "i.instance_id, i.series_id, i.sop_instance_uid, i.instance_number, i.image_path, i.volume_id, i.body_part_examined, i.acquisition_date, i.tag, i.is_deleted";
+        private const string InstanceColumns = "i.instance_id, i.series_id, i.sop_instance_uid, i.instance_number, i.image_path, i.volume_id, i.body_part_examined, i.acquisition_date, i.tag";
 
         public bool AddStudy(Study study, ref long studyIndex)
         {
@@ -264,7 +264,6 @@ namespace Ray.Aproject.WebServiceAdaptorModule
             info.BodyPartExamined = GetString(reader, "body_part_examined");
             info.AcquisitionDate = GetDate(reader, "acquisition_date");
             info.Tag = GetString(reader, "tag");
-            info.IsDeleted = GetInt(reader, "is_deleted") == 1;
             return info;
         }
 

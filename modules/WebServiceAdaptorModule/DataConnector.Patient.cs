@@ -13,8 +13,7 @@ namespace Ray.Aproject.WebServiceAdaptorModule
     {
         #region Patient
 
-        private const string PatientColumns = "p.patient_index, p.patient_id, p.patient_name, p.patient_sex, p.patient_birth, p.patient_image_path, p.registration_date, p.is_deleted, " +
-            "(SELECT MAX(s.study_date) FROM study s WHERE s.patient_index = p.patient_index AND s.is_deleted = 0) AS last_study_date";
+        private const string PatientColumns = "p.patient_index, p.patient_id, p.patient_name, p.patient_sex, p.patient_birth, p.patient_image_path, p.registration_date";
 
         private const string LastDateSql = "COALESCE((SELECT MAX(s.study_date) FROM study s WHERE s.patient_index = p.patient_index AND s.is_deleted = 0), p.registration_date)";
 
@@ -186,20 +185,20 @@ namespace Ray.Aproject.WebServiceAdaptorModule
             }
         }
 
-        // The picture goes to Patient\<index> in the active volume, and its relative path to the patient row.
+        // The picture goes to Patient\<index> in the active volume, and its path there to the patient row.
         private bool SavePatientImage(long patientIndex, byte[] patientImage, PatientInformation patient)
         {
             string localFile = Path.GetTempFileName();
             try
             {
                 File.WriteAllBytes(localFile, patientImage);
-                string relative = AdaptorDataFactory.UploadFileToStorage(localFile, Path.Combine("Patient", patientIndex.ToString()));
-                if (string.IsNullOrEmpty(relative))
+                string stored = AdaptorDataFactory.UploadFileToStorage(localFile, Path.Combine("Patient", patientIndex.ToString()));
+                if (string.IsNullOrEmpty(stored))
                 {
                     return false;
                 }
-                Execute("UPDATE patient SET patient_image_path = @p0 WHERE patient_index = @p1", relative, patientIndex);
-                patient.PatientImagePath = relative;
+                Execute("UPDATE patient SET patient_image_path = @p0 WHERE patient_index = @p1", stored, patientIndex);
+                patient.PatientImagePath = stored;
                 return true;
             }
             finally
@@ -253,9 +252,6 @@ namespace Ray.Aproject.WebServiceAdaptorModule
             info.PatientBirth = GetDate(reader, "patient_birth");
             info.PatientImagePath = GetString(reader, "patient_image_path");
             info.RegistrationDate = GetDate(reader, "registration_date");
-            info.IsDeleted = GetInt(reader, "is_deleted") == 1;
-            DateTime last = GetDate(reader, "last_study_date");
-            info.LastStudyDate = last == DateTime.MinValue ? (DateTime?)null : last;
             return info;
         }
 

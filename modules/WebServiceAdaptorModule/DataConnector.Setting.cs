@@ -22,7 +22,6 @@ namespace Ray.Aproject.WebServiceAdaptorModule
                     mwl.PatientIndex, mwl.StudyIndex, mwl.AccessionNumber, mwl.StudyInstanceUID, mwl.ModalityCode, mwl.RequestingPhysician, mwl.RequestedProcedureID,
                     mwl.ScheduledProcedureStepID, mwl.ScheduledProcedureStepDescription, mwl.ScheduledProcedureStartDate, mwl.ScheduledStationAETitle, mwl.IsReject);
                 mwl.MWLID = mwlIndex;
-                mwl.IsTemp = true;
                 return true;
             }
             catch (Exception ex)
@@ -69,7 +68,6 @@ namespace Ray.Aproject.WebServiceAdaptorModule
                     info.ScheduledProcedureStartDate = GetDate(reader, "scheduled_procedure_start_date");
                     info.ScheduledStationAETitle = GetString(reader, "scheduled_station_ae_title");
                     info.IsReject = GetInt(reader, "is_reject") == 1;
-                    info.IsTemp = GetInt(reader, "is_temp") == 1;
                     return info;
                 }, args.ToArray()).ToArray();
                 return true;
@@ -270,7 +268,6 @@ namespace Ray.Aproject.WebServiceAdaptorModule
                     info.Director = GetString(reader, "director");
                     info.Email = GetString(reader, "email");
                     info.Phone = GetString(reader, "phone");
-                    info.Address = GetString(reader, "address");
                     info.LogoPath = GetString(reader, "logo_path");
                     return info;
                 }, args.ToArray()).ToArray();
@@ -298,7 +295,6 @@ namespace Ray.Aproject.WebServiceAdaptorModule
                 if (newInfo.Director != null) set += Assignment(args, "director", newInfo.Director);
                 if (newInfo.Email != null) set += Assignment(args, "email", newInfo.Email);
                 if (newInfo.Phone != null) set += Assignment(args, "phone", newInfo.Phone);
-                if (newInfo.Address != null) set += Assignment(args, "address", newInfo.Address);
                 if (newInfo.LogoPath != null) set += Assignment(args, "logo_path", newInfo.LogoPath);
                 if (set.Length == 0)
                 {

@@ -36,7 +36,7 @@ namespace Ray.Aproject.WebServiceAdaptorModule
             "CREATE TABLE IF NOT EXISTS series (series_id {0}, study_index BIGINT NOT NULL, series_instance_uid TEXT, series_number INTEGER, series_date TIMESTAMP, modality TEXT, modality_type INTEGER, body_part_examined TEXT, series_description TEXT, is_deleted INTEGER NOT NULL DEFAULT 0);" +
             "CREATE TABLE IF NOT EXISTS instance (instance_id {0}, series_id BIGINT NOT NULL, sop_instance_uid TEXT, instance_number INTEGER, image_path TEXT, volume_id BIGINT, body_part_examined TEXT, acquisition_date TIMESTAMP, tag TEXT, is_deleted INTEGER NOT NULL DEFAULT 0);" +
             "CREATE TABLE IF NOT EXISTS volume (volume_id {0}, volume_name TEXT, local_path TEXT, ip TEXT, port INTEGER, user_id TEXT, user_pw TEXT, volume_state INTEGER);" +
-            "CREATE TABLE IF NOT EXISTS institution (institution_id TEXT PRIMARY KEY, institution_name TEXT, director TEXT, email TEXT, phone TEXT, address TEXT, logo_path TEXT);" +
+            "CREATE TABLE IF NOT EXISTS institution (institution_id TEXT PRIMARY KEY, institution_name TEXT, director TEXT, email TEXT, phone TEXT, logo_path TEXT);" +
             "CREATE TABLE IF NOT EXISTS mwl (mwl_id {0}, patient_index BIGINT, study_index BIGINT, accession_number TEXT, study_instance_uid TEXT, modality_code INTEGER, requesting_physician TEXT, requested_procedure_id TEXT, scheduled_procedure_step_id TEXT, scheduled_procedure_step_description TEXT, scheduled_procedure_start_date TIMESTAMP, scheduled_station_ae_title TEXT, is_reject INTEGER NOT NULL DEFAULT 0, is_temp INTEGER NOT NULL DEFAULT 0);";
 
         #endregion
@@ -102,7 +102,7 @@ namespace Ray.Aproject.WebServiceAdaptorModule
         /// <summary>
         /// The SQLite database file: the configured file on the server, the shared file on a client.
         /// </summary>
-        public static string SQLiteFilePath
+        private static string SQLiteFilePath
         {
             get
             {

@@ -17,7 +17,7 @@ namespace Ray.Aproject.WebServiceAdaptorModule
     {
         #region Fields
 
-        public const int AutoBackupCount = 7;
+        private const int AutoBackupCount = 7;
 
         private static readonly RaySQLiteDbBackupManager _handle = new RaySQLiteDbBackupManager();
         private static readonly object _lock = new object();

@@ -35,9 +35,6 @@ namespace RIOView.Tests
             Assert.Equal(2048, file.WindowCenter);
             Assert.Equal(4096, file.WindowWidth);
             Assert.Equal(2, file.Rows);
-            Assert.Equal(2, file.Columns);
-            // 12 bits stored: the high bits of 0xF123 are not part of the value.
-            Assert.Equal(new[] { 0, 100, 4095, 0x123 }, file.GetPixelValues());
 
             file.WindowCenter = 700;
             file.WindowWidth = 1500.5;
@@ -52,10 +49,16 @@ namespace RIOView.Tests
             Assert.Equal("Doe^John", read.PatientName);
             Assert.Equal("1.2.3.4", read.SOPInstanceUID);
             Assert.Equal(file.PixelData, read.PixelData);
+
+            // The meta group length points at the first data set element, and "700" is padded to an even length.
+            byte[] saved = File.ReadAllBytes(copy);
+            Assert.Equal("DICM", Encoding.ASCII.GetString(saved, 128, 4));
+            Assert.Equal(0x0008, BitConverter.ToUInt16(saved, 144 + BitConverter.ToInt32(saved, 140)));
+            Assert.True(IndexOf(saved, new byte[] { 0x28, 0, 0x50, 0x10, 4, 0, 0, 0, (byte)'7', (byte)'0', (byte)'0', (byte)' ' }) > 0);
         }
 
         [Fact]
-        public void ExplicitFileWithSequenceAndSignedPixelsKeepsEverything()
+        public void ExplicitFileWithSequenceKeepsEverything()
         {
             string path = WriteFile("explicit.dcm", "1.2.840.10008.1.2.1", true, true);
 
@@ -63,7 +66,6 @@ namespace RIOView.Tests
             Assert.True(file.Load(path));
             // The element after the undefined-length sequence is read.
             Assert.Equal("IO", file.Modality);
-            Assert.Equal(new[] { 0, 100, -1, 0x123 }, file.GetPixelValues());
 
             file.PatientName = "홍^길동";
             string copy = Path.Combine(_folder, "copy.dcm");
@@ -74,11 +76,8 @@ namespace RIOView.Tests
             Assert.Equal("홍^길동", read.PatientName);
             Assert.Equal("IO", read.Modality);
             Assert.Equal(RayDicomFile.ExplicitVRLittleEndian, read.TransferSyntaxUID);
-            Assert.Equal(new[] { 0, 100, -1, 0x123 }, read.GetPixelValues());
-            byte[] original = File.ReadAllBytes(path);
-            byte[] saved = File.ReadAllBytes(copy);
-            Assert.True(IndexOf(saved, Sequence()) > 0, "the sequence is written back as read");
-            Assert.True(IndexOf(original, Sequence()) > 0);
+            Assert.Equal(file.PixelData, read.PixelData);
+            Assert.True(IndexOf(File.ReadAllBytes(copy), Sequence()) > 0, "the sequence is written back as read");
         }
 
         [Fact]
@@ -117,15 +116,9 @@ namespace RIOView.Tests
                 Element(w, isExplicit, 0x0010, 0x0020, "LO", Text("P1", false));
                 Element(w, isExplicit, 0x0028, 0x0010, "US", BitConverter.GetBytes((ushort)2));
                 Element(w, isExplicit, 0x0028, 0x0011, "US", BitConverter.GetBytes((ushort)2));
-                Element(w, isExplicit, 0x0028, 0x0100, "US", BitConverter.GetBytes((ushort)16));
-                Element(w, isExplicit, 0x0028, 0x0101, "US", BitConverter.GetBytes((ushort)(withSequence ? 16 : 12)));
-                Element(w, isExplicit, 0x0028, 0x0103, "US", BitConverter.GetBytes((ushort)(withSequence ? 1 : 0)));
                 Element(w, isExplicit, 0x0028, 0x1050, "DS", Text("2048\\1024", false));
                 Element(w, isExplicit, 0x0028, 0x1051, "DS", Text("4096", false));
-                byte[] pixels = new byte[8];
-                ushort[] values = { 0, 100, withSequence ? (ushort)0xFFFF : (ushort)4095, withSequence ? (ushort)0x0123 : (ushort)0xF123 };
-                Buffer.BlockCopy(values, 0, pixels, 0, 8);
-                Element(w, isExplicit, 0x7FE0, 0x0010, "OW", pixels);
+                Element(w, isExplicit, 0x7FE0, 0x0010, "OW", new byte[] { 0, 0, 100, 0, 255, 15, 35, 241 });
             }
             return path;
         }

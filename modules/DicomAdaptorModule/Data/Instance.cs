@@ -27,7 +27,6 @@ namespace Ray.Aproject.DicomAdaptorModule.Data
         public Instance()
         {
             InstanceID = -1;
-            SeriesID = -1;
             AcquisitionDate = DateTime.MinValue;
         }
 
@@ -38,10 +37,6 @@ namespace Ray.Aproject.DicomAdaptorModule.Data
         public Series Parent { get; set; }
 
         public long InstanceID { get; set; }
-
-        public long SeriesID { get; set; }
-
-        public string SOPInstanceUID { get; set; }
 
         public int InstanceNumber { get; set; }
 

@@ -29,10 +29,6 @@ namespace Ray.Aproject.DicomAdaptorModule.Data
 
         #region Constructor
 
-        public Patient()
-        {
-        }
-
         public Patient(int patientIndex, string patientID, string patientName, int? patientSex, DateTime patientBirth)
         {
             _patientIndex = patientIndex;

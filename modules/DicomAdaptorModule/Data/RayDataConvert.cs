@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.Numerics;
 using Ray.Aproject.DataStructureModule;
 using Ray.Aproject.LogModule;
 
@@ -70,33 +69,6 @@ namespace Ray.Aproject.DicomAdaptorModule.Data
                 LogWriter.WriteException(ex);
                 return DateTime.MinValue;
             }
-        }
-
-        /// <summary>
-        /// A DateTime as DICOM date text (yyyyMMdd); empty for DateTime.MinValue.
-        /// </summary>
-        public static string ConvertToDicomDate(DateTime value)
-        {
-            return value == DateTime.MinValue ? string.Empty : value.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
-        }
-
-        /// <summary>
-        /// A DateTime as DICOM time text (HHmmss).
-        /// </summary>
-        public static string ConvertToDicomTime(DateTime value)
-        {
-            return value.ToString("HHmmss", CultureInfo.InvariantCulture);
-        }
-
-        /// <summary>
-        /// A new unique DICOM UID under the UUID root 2.25 (no registered root needed).
-        /// </summary>
-        public static string CreateUID()
-        {
-            byte[] bytes = Guid.NewGuid().ToByteArray();
-            byte[] positive = new byte[bytes.Length + 1];
-            Array.Copy(bytes, positive, bytes.Length);
-            return "2.25." + new BigInteger(positive).ToString(CultureInfo.InvariantCulture);
         }
 
         #endregion

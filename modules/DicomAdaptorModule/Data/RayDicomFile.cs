@@ -25,14 +25,16 @@ namespace Ray.Aproject.DicomAdaptorModule.Data
 
         private static readonly Dictionary<uint, string> KnownVR = new Dictionary<uint, string>
         {
-            { 0x00020000, "UL" }, { 0x00020001, "OB" }, { 0x00020002, "UI" }, { 0x00020003, "UI" }, { 0x00020010, "UI" }, { 0x00020012, "UI" }, { 0x00020013, "SH" },
+            { 0x00020002, "UI" }, { 0x00020003, "UI" }, { 0x00020010, "UI" }, { 0x00020012, "UI" },
             { 0x00080005, "CS" }, { 0x00080016, "UI" }, { 0x00080018, "UI" }, { 0x00080020, "DA" }, { 0x00080021, "DA" }, { 0x00080030, "TM" },
             { 0x00080050, "SH" }, { 0x00080060, "CS" }, { 0x00081030, "LO" }, { 0x0008103E, "LO" },
             { 0x00100010, "PN" }, { 0x00100020, "LO" }, { 0x00100030, "DA" }, { 0x00100040, "CS" }, { 0x00180015, "CS" },
             { 0x0020000D, "UI" }, { 0x0020000E, "UI" }, { 0x00200010, "SH" }, { 0x00200011, "IS" }, { 0x00200013, "IS" },
-            { 0x00280002, "US" }, { 0x00280004, "CS" }, { 0x00280010, "US" }, { 0x00280011, "US" }, { 0x00280100, "US" },
-            { 0x00280101, "US" }, { 0x00280102, "US" }, { 0x00280103, "US" }, { 0x00281050, "DS" }, { 0x00281051, "DS" }, { PixelDataTag, "OW" }
+            { 0x00280004, "CS" }, { 0x00281050, "DS" }, { 0x00281051, "DS" }
         };
+
+        // Text VRs are padded to an even length with a space; UIDs and binary values with a zero byte.
+        private const string TextVRs = "AE AS CS DA DS DT IS LO LT PN SH ST TM UC UR UT";
 
         #endregion
 
@@ -53,10 +55,6 @@ namespace Ray.Aproject.DicomAdaptorModule.Data
 
         #region Constructor
 
-        public RayDicomFile()
-        {
-        }
-
         public static RayDicomFile CreateHandle()
         {
             return new RayDicomFile();
@@ -65,11 +63,6 @@ namespace Ray.Aproject.DicomAdaptorModule.Data
         #endregion
 
         #region Properties
-
-        /// <summary>
-        /// The file last loaded or saved.
-        /// </summary>
-        public string FilePath { get; private set; }
 
         public string TransferSyntaxUID { get { return _isExplicit ? ExplicitVRLittleEndian : ImplicitVRLittleEndian; } }
 
@@ -207,7 +200,6 @@ namespace Ray.Aproject.DicomAdaptorModule.Data
                     }
                 }
 
-                FilePath = path;
                 return true;
             }
             catch (Exception ex)
@@ -276,7 +268,6 @@ namespace Ray.Aproject.DicomAdaptorModule.Data
                     }
                 }
 
-                FilePath = path;
                 return true;
             }
             catch (Exception ex)
@@ -306,7 +297,7 @@ namespace Ray.Aproject.DicomAdaptorModule.Data
         /// Sets the text of a data set element (null removes it). Text outside ASCII switches the file to UTF-8
         /// (ISO_IR 192).
         /// </summary>
-        public void SetTagValue(ushort group, ushort element, string value)
+        private void SetTagValue(ushort group, ushort element, string value)
         {
             try
             {
@@ -330,51 +321,6 @@ namespace Ray.Aproject.DicomAdaptorModule.Data
             catch (Exception ex)
             {
                 LogWriter.WriteException(ex);
-            }
-        }
-
-        /// <summary>
-        /// Pixel samples as numbers (masked to the stored bits, sign extended when signed), one per sample of every
-        /// frame; empty when there is no pixel data.
-        /// </summary>
-        public int[] GetPixelValues()
-        {
-            try
-            {
-                byte[] data = PixelData;
-                if (data == null)
-                {
-                    return new int[0];
-                }
-
-                int bytesPerSample = Math.Max(1, BitsAllocated / 8);
-                int stored = BitsStored > 0 ? BitsStored : bytesPerSample * 8;
-                bool signed = PixelRepresentation == 1;
-                int[] values = new int[data.Length / bytesPerSample];
-
-                for (int i = 0; i < values.Length; i++)
-                {
-                    long raw = bytesPerSample == 1 ? data[i] : (bytesPerSample == 2 ? BitConverter.ToUInt16(data, i * 2) : BitConverter.ToUInt32(data, i * 4));
-                    if (stored < 32)
-                    {
-                        raw &= (1L << stored) - 1;
-                        if (signed && (raw & (1L << (stored - 1))) != 0)
-                        {
-                            raw -= 1L << stored;
-                        }
-                    }
-                    else if (signed)
-                    {
-                        raw = (int)(uint)raw;
-                    }
-                    values[i] = (int)raw;
-                }
-                return values;
-            }
-            catch (Exception ex)
-            {
-                LogWriter.WriteException(ex);
-                return new int[0];
             }
         }
 
@@ -508,11 +454,17 @@ namespace Ray.Aproject.DicomAdaptorModule.Data
         {
             writer.Write((ushort)(tag >> 16));
             writer.Write((ushort)(tag & 0xFFFF));
-            uint length = element.UndefinedLength ? 0xFFFFFFFF : (uint)element.Value.Length;
+            string vr = element.VR;
+            byte[] value = element.Value;
+            if (!element.UndefinedLength && value.Length % 2 == 1)
+            {
+                Array.Resize(ref value, value.Length + 1);
+                value[value.Length - 1] = TextVRs.Contains(vr) ? (byte)' ' : (byte)0;
+            }
+            uint length = element.UndefinedLength ? 0xFFFFFFFF : (uint)value.Length;
 
             if (isExplicit)
             {
-                string vr = element.VR == null || element.VR.Length != 2 ? LookupVR(tag) : element.VR;
                 writer.Write(Encoding.ASCII.GetBytes(vr));
                 if (IsLongVR(vr))
                 {
@@ -528,7 +480,7 @@ namespace Ray.Aproject.DicomAdaptorModule.Data
             {
                 writer.Write(length);
             }
-            writer.Write(element.Value);
+            writer.Write(value);
         }
 
         private string GetString(SortedDictionary<uint, DicomElement> elements, uint tag)
@@ -551,11 +503,6 @@ namespace Ray.Aproject.DicomAdaptorModule.Data
             }
 
             byte[] bytes = (vr == "UI" ? Encoding.ASCII : TextEncoding).GetBytes(value ?? string.Empty);
-            if (bytes.Length % 2 == 1)
-            {
-                Array.Resize(ref bytes, bytes.Length + 1);
-                bytes[bytes.Length - 1] = vr == "UI" ? (byte)0 : (byte)' ';
-            }
             elements[tag] = new DicomElement { VR = vr, Value = bytes };
         }
 

@@ -20,15 +20,10 @@ namespace Ray.Aproject.WebServiceAdaptorModule.WebService
         public int? PatientSex { get; set; }
         public DateTime PatientBirth { get; set; }
         /// <summary>
-        /// The patient's picture, relative to the image volume (or a full path).
+        /// The patient's picture in the image volume.
         /// </summary>
         public string PatientImagePath { get; set; }
         public DateTime RegistrationDate { get; set; }
-        /// <summary>
-        /// The date of the newest study that is not deleted (filled by searches), null when there is none.
-        /// </summary>
-        public DateTime? LastStudyDate { get; set; }
-        public bool IsDeleted { get; set; }
     }
 
     /// <summary>
@@ -61,7 +56,6 @@ namespace Ray.Aproject.WebServiceAdaptorModule.WebService
         /// The image's settings as XML text (see Instance.Tag).
         /// </summary>
         public string Tag { get; set; }
-        public bool IsDeleted { get; set; }
     }
 
     /// <summary>
@@ -90,9 +84,8 @@ namespace Ray.Aproject.WebServiceAdaptorModule.WebService
         public string Director { get; set; }
         public string Email { get; set; }
         public string Phone { get; set; }
-        public string Address { get; set; }
         /// <summary>
-        /// The logo file relative to the image volume.
+        /// The logo file in the image volume.
         /// </summary>
         public string LogoPath { get; set; }
     }
@@ -124,6 +117,5 @@ namespace Ray.Aproject.WebServiceAdaptorModule.WebService
         public DateTime ScheduledProcedureStartDate { get; set; }
         public string ScheduledStationAETitle { get; set; }
         public bool IsReject { get; set; }
-        public bool IsTemp { get; set; }
     }
 }
