@@ -18,9 +18,7 @@ namespace Ray.Aproject.ConfigModule
     {
         RIOVIEWSERVER = 0,
         RIOVIEWCLIENT = 1,
-        RIOVIEW,
-        LOCALVIEW,
-        SERVERVIEW
+        LOCALVIEW
     }
 
     /// <summary>

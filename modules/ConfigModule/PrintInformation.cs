@@ -13,15 +13,6 @@ namespace Ray.Aproject.ConfigModule
         public bool IsDicomPrint { get; set; }
 
         #endregion
-
-        #region Constructor
-
-        public PrintInformation()
-        {
-            IsDicomPrint = false;
-        }
-
-        #endregion
     }
 
     /// <summary>
@@ -50,9 +41,6 @@ namespace Ray.Aproject.ConfigModule
         public DicomPrintInformation()
         {
             IsDicomPrint = true;
-            BitStored = 8;
-            FilmRows = 1;
-            FilmColumns = 1;
         }
 
         public DicomPrintInformation(string targetAE, string targetIP, int targetPort, int bitStored, int filmRows, int filmColumns, bool isDicomPrint)

@@ -31,9 +31,6 @@ namespace Ray.Aproject.ConfigModule
             get { return "RayIOConfig.xml"; }
         }
 
-        [XmlIgnore]
-        public bool IsLoaded { get; set; }
-
         /// <summary>
         /// The FMX layout (FMXMode as a number) last used by the capture program.
         /// </summary>
@@ -43,10 +40,9 @@ namespace Ray.Aproject.ConfigModule
 
         #region Methods
 
-        public bool Load(string configFilePath)
+        public void Load(string configFilePath)
         {
-            IsLoaded = ConfigFile.Load(this, configFilePath);
-            return IsLoaded;
+            ConfigFile.Load(this, configFilePath);
         }
 
         #endregion

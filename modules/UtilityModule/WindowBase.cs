@@ -1,8 +1,4 @@
-using System;
-using System.ComponentModel;
 using System.Windows;
-
-using Ray.Aproject.LogModule;
 
 namespace Ray.Aproject.UtilityModule
 {
@@ -27,29 +23,6 @@ namespace Ray.Aproject.UtilityModule
             set
             {
                 _dpiScale = value;
-            }
-        }
-        #endregion
-
-        #region Override
-        /// <summary>
-        /// When the close goes ahead, the owner is activated again so that it does not fall
-        /// behind other programs once its dialog is gone.
-        /// </summary>
-        protected override void OnClosing(CancelEventArgs e)
-        {
-            try
-            {
-                base.OnClosing(e);
-
-                if (e.Cancel == false && this.Owner != null)
-                {
-                    this.Owner.Activate();
-                }
-            }
-            catch (Exception ex)
-            {
-                LogWriter.WriteException(ex);
             }
         }
         #endregion

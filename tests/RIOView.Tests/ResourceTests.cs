@@ -10,30 +10,25 @@ namespace RIOView.Tests
     [Collection("CommonConfig")]
     public class ResourceTests
     {
-        private static readonly object _lock = new object();
-
         private static void WithTempFiles(Action<string> test)
         {
-            lock (_lock)
+            ExcelReader reader = ExcelReader.Handle;
+            string oldTable = reader.LanguageTablePath;
+            string oldText = reader.TextFilePath;
+            string folder = Path.Combine(Path.GetTempPath(), "rioview-language-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
             {
-                ExcelReader reader = ExcelReader.Handle;
-                string oldTable = reader.LanguageTablePath;
-                string oldText = reader.TextFilePath;
-                string folder = Path.Combine(Path.GetTempPath(), "rioview-language-" + Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(folder);
-                try
-                {
-                    reader.TextFilePath = Path.Combine(folder, "StringResource.txt");
-                    test(folder);
-                }
-                finally
-                {
-                    reader.LanguageTablePath = oldTable;
-                    reader.ExportTextfile("English");
-                    StringResource.Handle.Load();
-                    reader.TextFilePath = oldText;
-                    Directory.Delete(folder, true);
-                }
+                reader.TextFilePath = Path.Combine(folder, "StringResource.txt");
+                test(folder);
+            }
+            finally
+            {
+                reader.LanguageTablePath = oldTable;
+                reader.ExportTextfile("English");
+                StringResource.Handle.Load();
+                reader.TextFilePath = oldText;
+                Directory.Delete(folder, true);
             }
         }
 

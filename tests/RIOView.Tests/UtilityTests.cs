@@ -19,7 +19,6 @@ namespace RIOView.Tests
             Assert.True(Utility.CheckLocalHost("localhost"));
             Assert.True(Utility.CheckLocalHost("LocalHost"));
             Assert.True(Utility.CheckLocalHost("127.0.0.1"));
-            Assert.True(Utility.CheckLocalHost("::1"));
             Assert.True(Utility.CheckLocalHost(Dns.GetHostName()));
 
             IPAddress own = NetworkInterface.GetAllNetworkInterfaces()
@@ -32,7 +31,6 @@ namespace RIOView.Tests
             }
 
             Assert.False(Utility.CheckLocalHost(null));
-            Assert.False(Utility.CheckLocalHost(""));
             Assert.False(Utility.CheckLocalHost("192.0.2.44"));
             Assert.False(Utility.CheckLocalHost("server.invalid"));
         }

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Xml.Serialization;
 
 namespace Ray.Aproject.ConfigModule.DatabaseInformation
 {
@@ -27,7 +26,7 @@ namespace Ray.Aproject.ConfigModule.DatabaseInformation
                     if (_handle == null)
                     {
                         _handle = new DatabaseConfig();
-                        _handle.Load();
+                        ConfigFile.Load(_handle, _handle.FilePath);
                     }
                     return _handle;
                 }
@@ -37,18 +36,6 @@ namespace Ray.Aproject.ConfigModule.DatabaseInformation
         #endregion
 
         #region Properties
-
-        [XmlIgnore]
-        public bool IsLoaded { get; set; }
-
-        /// <summary>
-        /// The PostgreSQL host: the SQL server address of CommonConfig.
-        /// </summary>
-        [XmlIgnore]
-        public string Host
-        {
-            get { return CommonConfig.Handle.SQLServerIP; }
-        }
 
         public int Port { get; set; } = 5432;
 
@@ -66,21 +53,6 @@ namespace Ray.Aproject.ConfigModule.DatabaseInformation
         private string FilePath
         {
             get { return Path.Combine(CommonConfig.Handle.ConfigPath, "Database.xml"); }
-        }
-
-        #endregion
-
-        #region Methods
-
-        public bool Load()
-        {
-            IsLoaded = ConfigFile.Load(this, FilePath);
-            return IsLoaded;
-        }
-
-        public void Save()
-        {
-            ConfigFile.Save(this, FilePath, IsLoaded);
         }
 
         #endregion

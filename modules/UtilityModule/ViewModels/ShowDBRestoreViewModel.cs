@@ -94,15 +94,7 @@ namespace Ray.Aproject.UtilityModule.ViewModels
                 _dbBackupFiles.Clear();
                 foreach (FileInfo file in files.OrderByDescending(f => f.LastWriteTime))
                 {
-                    if (!_dbBackupFiles.Contains(file.FullName))
-                    {
-                        _dbBackupFiles.Add(file.FullName);
-                    }
-                }
-
-                if (_selectedDbBackupFile != null && !_dbBackupFiles.Contains(_selectedDbBackupFile))
-                {
-                    SelectedDbBackupFile = null;
+                    _dbBackupFiles.Add(file.FullName);
                 }
             }
             catch (Exception ex)
