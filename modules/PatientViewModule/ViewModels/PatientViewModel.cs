@@ -363,21 +363,6 @@ namespace Ray.Aproject.PatientViewModule.ViewModels
             }
         }
 
-        /// <summary>
-        /// A double-click on a result opens it, or in a scanner starts the sensor acquisition.
-        /// </summary>
-        public void DoubleClickMethod()
-        {
-            if (_isScanner)
-            {
-                AcquisitionFMXMethod();
-            }
-            else
-            {
-                OpenPatientMethod();
-            }
-        }
-
         public void ExportPatientMethod()
         {
             try

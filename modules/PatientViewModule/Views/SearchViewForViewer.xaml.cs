@@ -88,7 +88,7 @@ namespace Ray.Aproject.PatientViewModule.Views
             {
                 if (ViewModel != null)
                 {
-                    ViewModel.DoubleClickMethod();
+                    ViewModel.OpenPatientMethod();
                 }
             }
             catch (Exception ex)
