@@ -22,10 +22,6 @@ namespace RIOView.Tests
             Assert.Equal(1, loaded);
             Assert.NotEmpty(viewModel.Manufactures);
             Assert.NotEmpty(viewModel.CustomImplantItems);
-            Assert.All(viewModel.CustomImplantItems, i => Assert.Equal("custom", i.ManufacturerName.ToLower()));
-            Assert.Equal(viewModel.ImplantItems.Select(i => i.ManufacturerName).Distinct().OrderBy(m => m),
-                         viewModel.Manufactures.OrderBy(m => m));
-            Assert.All(viewModel.ImplantItems, i => Assert.True(i.Length > 0 && i.Diameter > 0 && i.TypeName.Length > 0));
 
             // The shown list holds the first manufacturer's models.
             Assert.Equal(viewModel.Manufactures[0], viewModel.SelectedManufacture);

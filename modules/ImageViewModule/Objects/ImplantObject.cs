@@ -1,12 +1,10 @@
 namespace Ray.Aproject.ImageViewModule.Objects
 {
-    using System.ComponentModel;
-
     /// <summary>
     /// One implant model: its manufacturer, type name, length and diameter (mm).
     /// The implant tool draws it on the image with this length and diameter.
     /// </summary>
-    public class ImplantObject : INotifyPropertyChanged
+    public class ImplantObject
     {
         #region Fields
         protected string _manufacturerName;
@@ -16,12 +14,6 @@ namespace Ray.Aproject.ImageViewModule.Objects
         #endregion
 
         #region Constructor
-        public ImplantObject()
-        {
-            _manufacturerName = string.Empty;
-            _typeName = string.Empty;
-        }
-
         public ImplantObject(string manufacturerName, string typeName, double length, double diameter)
         {
             _manufacturerName = manufacturerName;
@@ -38,24 +30,11 @@ namespace Ray.Aproject.ImageViewModule.Objects
         public string ManufacturerName
         {
             get { return _manufacturerName; }
-            set
-            {
-                _manufacturerName = value;
-                NotifyPropertyChanged("ManufacturerName");
-            }
         }
 
-        /// <summary>
-        /// Model (type) name.
-        /// </summary>
         public string TypeName
         {
             get { return _typeName; }
-            set
-            {
-                _typeName = value;
-                NotifyPropertyChanged("TypeName");
-            }
         }
 
         /// <summary>
@@ -64,11 +43,6 @@ namespace Ray.Aproject.ImageViewModule.Objects
         public double Length
         {
             get { return _length; }
-            set
-            {
-                _length = value;
-                NotifyPropertyChanged("Length");
-            }
         }
 
         /// <summary>
@@ -77,23 +51,6 @@ namespace Ray.Aproject.ImageViewModule.Objects
         public double Diameter
         {
             get { return _diameter; }
-            set
-            {
-                _diameter = value;
-                NotifyPropertyChanged("Diameter");
-            }
-        }
-        #endregion
-
-        #region INotifyPropertyChanged
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        public void NotifyPropertyChanged(string propertyName)
-        {
-            if (PropertyChanged != null)
-            {
-                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
-            }
         }
         #endregion
     }

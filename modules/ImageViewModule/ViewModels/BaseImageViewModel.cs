@@ -62,6 +62,7 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         protected double _defaultCenter;
         protected double _defaultWidth;
         protected bool _isInvert;
+        protected bool _defaultInvert;
         protected bool _isColorMapping;
         protected List<ImageOperation> _operations = new List<ImageOperation>();
         protected BitmapSource _imageSource;
@@ -80,7 +81,9 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         protected double _objectThickness = 2;
         protected ImplantObject _selectedImplant;
         protected bool _isChanged;
-        protected HashSet<Instance> _changedInstances = new HashSet<Instance>();
+        // Shared by every view: an image changed in the full-screen window is stored by the
+        // multi or FMX view's save.
+        protected static HashSet<Instance> _changedInstances = new HashSet<Instance>();
         private static BitmapPalette _colorPalette;
         #endregion
 
@@ -153,7 +156,19 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         public bool IsSelected
         {
             get { return _isSelected; }
-            set { _isSelected = value; NotifyPropertyChanged("IsSelected"); }
+            set
+            {
+                _isSelected = value;
+                // Only the selected view keeps a selected overlay, so the brush and thickness
+                // handed to every view change no overlay of the others.
+                if (!value && _selectedOverlay != null)
+                {
+                    _selectedOverlay.IsSelected = false;
+                    _selectedOverlay = null;
+                    RefreshOverlays();
+                }
+                NotifyPropertyChanged("IsSelected");
+            }
         }
 
         /// <summary>
@@ -220,7 +235,7 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         }
 
         /// <summary>
-        /// Whether a shown image changed since it was last stored.
+        /// Whether an image changed since it was last stored.
         /// </summary>
         public bool NeedSave
         {
@@ -316,7 +331,7 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
                 _windowCenter = _defaultCenter;
                 _windowWidth = _defaultWidth;
                 // MONOCHROME1 shows the lowest values white.
-                _isInvert = file.PhotometricInterpretation == "MONOCHROME1";
+                _isInvert = _defaultInvert = file.PhotometricInterpretation == "MONOCHROME1";
                 _pixelSpacing = ReadSpacing(file.GetTagValue(0x0028, 0x0030));
                 if (_pixelSpacing <= 0)
                 {
@@ -364,7 +379,7 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
             try
             {
                 Download();
-                LoadImage();
+                Reload();
             }
             catch (Exception ex)
             {
@@ -393,10 +408,11 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
                 {
                     return;
                 }
+                // Whole numbers: the main window reads the window back in the current culture.
                 XElement tag = new XElement("Tag",
                     new XElement("Windowing",
-                        new XElement("Width", _windowWidth.ToString(CultureInfo.InvariantCulture)),
-                        new XElement("Center", (_windowCenter - _pixelOffset).ToString(CultureInfo.InvariantCulture))),
+                        new XElement("Width", Math.Round(_windowWidth).ToString(CultureInfo.InvariantCulture)),
+                        new XElement("Center", Math.Round(_windowCenter - _pixelOffset).ToString(CultureInfo.InvariantCulture))),
                     new XElement("Process",
                         new XAttribute("Invert", _isInvert),
                         new XAttribute("ColorMapping", _isColorMapping),
@@ -615,7 +631,8 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         public void InitializeProcess()
         {
             _operations.RemoveAll(o => o == ImageOperation.Median || o == ImageOperation.Sharpen);
-            _isInvert = _isColorMapping = false;
+            _isInvert = _defaultInvert;
+            _isColorMapping = false;
             _windowCenter = _defaultCenter;
             _windowWidth = _defaultWidth;
             _isChanged = _raw != null;
@@ -770,8 +787,8 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
 
         #region Overlays
         /// <summary>
-        /// A new overlay in the chosen brush and thickness; null for an implant when no implant
-        /// model is chosen.
+        /// A new overlay in the chosen brush and thickness (an implant in the configured implant
+        /// colour); null for an implant when no implant model is chosen.
         /// </summary>
         public OverlayBase CreateOverlay(OverlayTypes overlayType)
         {
@@ -781,7 +798,8 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
             }
             OverlayBase overlay = overlayType == OverlayTypes.Implant ? new ImplantOverlay(_selectedImplant)
                 : overlayType == OverlayTypes.Text ? new TextOverlay(string.Empty) : new OverlayBase(overlayType);
-            overlay.ObjectBrush = _objectBrush;
+            System.Drawing.Color implantColor = CommonConfig.Handle.ImplantColor;
+            overlay.ObjectBrush = overlayType == OverlayTypes.Implant ? new SolidColorBrush(Color.FromArgb(implantColor.A, implantColor.R, implantColor.G, implantColor.B)) : _objectBrush;
             overlay.ObjectThickness = _objectThickness;
             return overlay;
         }
@@ -836,6 +854,8 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
             if (overlay != null)
             {
                 overlay.IsSelected = true;
+                // A selected text is edited in place.
+                _isChanged |= overlay is TextOverlay;
                 if (OverlaySelected != null)
                 {
                     OverlaySelected(overlay);

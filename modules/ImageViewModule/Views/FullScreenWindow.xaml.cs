@@ -4,6 +4,7 @@ namespace Ray.Aproject.ImageViewModule.Views
     using System.ComponentModel;
     using System.Windows;
     using System.Windows.Input;
+    using Ray.Aproject.ConfigModule;
     using Ray.Aproject.ImageViewModule.ViewModels.FullScreenViewModel;
     using Ray.Aproject.LogModule;
 
@@ -27,10 +28,12 @@ namespace Ray.Aproject.ImageViewModule.Views
         {
             try
             {
-                // The handed-over image toolbar works with the toolbar view shown here.
+                // The handed-over image toolbar works with the toolbar view shown here, which
+                // shows the same tools as the main window's.
                 if (ViewModel != null && ViewModel.ImageToolbarViewModel != null)
                 {
                     ViewModel.ImageToolbarViewModel.ImageToolbarView = _imageToolbarView;
+                    _imageToolbarView.IsUseFavoriteTool = CommonConfig.Handle.IsUseFavorite;
                 }
             }
             catch (Exception ex)

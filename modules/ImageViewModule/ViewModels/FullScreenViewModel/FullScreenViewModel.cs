@@ -207,10 +207,18 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.FullScreenViewModel
             }
         }
 
+        /// <summary>
+        /// Keeps the shown images' state in their Tag (the main window's views read it again
+        /// when this closes) and asks to be closed.
+        /// </summary>
         public void CloseClick()
         {
             try
             {
+                foreach (BaseImageViewModel viewModel in _imageViewModels)
+                {
+                    viewModel.UpdateInstanceTag();
+                }
                 _isClosing = true;
                 if (CloseWindow != null)
                 {
