@@ -96,9 +96,6 @@ namespace Ray.Aproject.SmartDent
             this.Close();
         }
 
-        /// <summary>
-        /// The close button forwards to CloseWindow.
-        /// </summary>
         private void OnClose(object sender, RoutedEventArgs e)
         {
             CloseWindow();

@@ -306,9 +306,6 @@ namespace Ray.Aproject.SmartDent
 
         #region View joins
 
-        /// <summary>
-        /// The view model that the XAML handlers below forward to.
-        /// </summary>
         private MainWindowModel Model
         {
             get { return (MainWindowModel)DataContext; }
@@ -416,9 +413,33 @@ namespace Ray.Aproject.SmartDent
         {
             if (configButton.IsChecked != true)
             {
-                ((Ray.Aproject.SmartDent.ViewModels.ConfigurationViewModel)_configurationView.DataContext).CancelConfiguration(sender, e);
+                ((ConfigurationViewModel)_configurationView.DataContext).CancelConfiguration(sender, e);
             }
         }
+
+        /// <summary>
+        /// Each menu toggle is its own group: the one turned on pushes its true to the model first
+        /// and the others are turned off afterwards, so the model's setters and click methods still
+        /// see the screen being left (calibration applied on leaving the multi view, FMX edits
+        /// saved before the multi view reloads). The last toggle turned on wins.
+        /// </summary>
+        private void OnMenuChecked(object sender, RoutedEventArgs e)
+        {
+            _checkedMenu = sender;
+            OnScreenToggled(sender, e);
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                foreach (RadioButton button in new RadioButton[] { _searchButton, _normalButton, _fmxButton, _exportButton, _importButton })
+                {
+                    if (button != _checkedMenu && button.IsChecked == true)
+                    {
+                        button.IsChecked = false;
+                    }
+                }
+            }));
+        }
+
+        private object _checkedMenu;
 
         /// <summary>
         /// Shows each screen while its toggle is on; the configuration screen covers the others.

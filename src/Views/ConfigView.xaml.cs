@@ -30,9 +30,6 @@ namespace Ray.Aproject.SmartDent.Views
 
         #region View joins
 
-        /// <summary>
-        /// The view model that the XAML handlers below forward to.
-        /// </summary>
         private ConfigurationViewModel Model
         {
             get { return (ConfigurationViewModel)DataContext; }

@@ -16,9 +16,6 @@ namespace Ray.Aproject.SmartDent.Views
             InitializeComponent();
         }
 
-        /// <summary>
-        /// The OK button saves the chosen location through the main window model.
-        /// </summary>
         private void OnOK(object sender, System.Windows.RoutedEventArgs e)
         {
             ((MainWindowModel)DataContext).OK();
