@@ -448,7 +448,7 @@ namespace Ray.Aproject.SmartDent
 
                 if (File.Exists(excutePath) == false)
                 {
-                    UtilMessageBox.ShowDialog("Acquisition_Install_RayIO", "Common_Warning", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Stop);
+                    UtilMessageBox.ShowDialog("Acquisition_Install_RayIO", "Common_Warning", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Stop, true);
                     return;
                 }
 
@@ -525,7 +525,7 @@ namespace Ray.Aproject.SmartDent
 
                 if (File.Exists(excutePath) == false)
                 {
-                    UtilMessageBox.ShowDialog("Acquisition_Install_RayIO", "Common_Warning", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Stop);
+                    UtilMessageBox.ShowDialog("Acquisition_Install_RayIO", "Common_Warning", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Stop, true);
                     return;
                 }
 

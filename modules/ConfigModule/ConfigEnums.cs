@@ -18,7 +18,9 @@ namespace Ray.Aproject.ConfigModule
     {
         RIOVIEWSERVER = 0,
         RIOVIEWCLIENT = 1,
-        LOCALVIEW
+        RIOVIEW,
+        LOCALVIEW,
+        SERVERVIEW
     }
 
     /// <summary>
