@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 using System.Windows;
@@ -19,7 +18,7 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
     /// It draws itself as shapes on the overlay canvas (which lies over the image in image
     /// pixels) and writes itself as XML into the instance's Tag.
     /// </summary>
-    public class OverlayBase : INotifyPropertyChanged
+    public class OverlayBase
     {
         #region Fields
         protected OverlayTypes _overlayType;
@@ -48,21 +47,13 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         public Brush ObjectBrush
         {
             get { return _objectBrush; }
-            set
-            {
-                _objectBrush = value;
-                NotifyPropertyChanged("ObjectBrush");
-            }
+            set { _objectBrush = value; }
         }
 
         public double ObjectThickness
         {
             get { return _objectThickness; }
-            set
-            {
-                _objectThickness = value;
-                NotifyPropertyChanged("ObjectThickness");
-            }
+            set { _objectThickness = value; }
         }
 
         /// <summary>
@@ -76,11 +67,7 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         public bool IsSelected
         {
             get { return _isSelected; }
-            set
-            {
-                _isSelected = value;
-                NotifyPropertyChanged("IsSelected");
-            }
+            set { _isSelected = value; }
         }
 
         /// <summary>
@@ -321,18 +308,6 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         public override string ToString()
         {
             return ToXml().ToString();
-        }
-        #endregion
-
-        #region INotifyPropertyChanged
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        public void NotifyPropertyChanged(string propertyName)
-        {
-            if (PropertyChanged != null)
-            {
-                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
-            }
         }
         #endregion
     }

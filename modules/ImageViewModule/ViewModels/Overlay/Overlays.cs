@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Xml.Linq;
@@ -25,16 +24,6 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.Overlay
             _text = text;
         }
 
-        public string Text
-        {
-            get { return _text; }
-            set
-            {
-                _text = value;
-                NotifyPropertyChanged("Text");
-            }
-        }
-
         public override int RequiredPoints
         {
             get { return 1; }
@@ -52,7 +41,8 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.Overlay
                 if (_isSelected)
                 {
                     TextBox textBox = new TextBox();
-                    textBox.SetBinding(TextBox.TextProperty, new Binding("Text") { Source = this, Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
+                    textBox.Text = _text;
+                    textBox.TextChanged += TextBox_TextChanged;
                     textBox.MinWidth = 60 / scale;
                     textBox.Background = Brushes.Transparent;
                     box = textBox;
@@ -78,6 +68,11 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.Overlay
             {
                 LogWriter.WriteException(ex);
             }
+        }
+
+        protected void TextBox_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            _text = ((TextBox)sender).Text;
         }
 
         public override double DistanceTo(Point point)
