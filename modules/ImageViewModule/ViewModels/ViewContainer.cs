@@ -145,7 +145,9 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
 
         private void OnFullScreenCall()
         {
-            if (FullScreenCall != null)
+            // The main window reads the shown image's series and patient when it opens and
+            // closes full screen, so an empty view does not open it.
+            if (FullScreenCall != null && _selectedImageViewModel != null && _selectedImageViewModel.TargetInstance != null)
             {
                 FullScreenCall();
             }
@@ -328,6 +330,27 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
             foreach (BaseImageViewModel viewModel in _imageViewModels)
             {
                 viewModel.Reload();
+            }
+        }
+
+        /// <summary>
+        /// A reload makes new image objects from the database, read before the views stored
+        /// their changes: the new objects take the Tag the views just wrote into the old ones.
+        /// </summary>
+        protected static void KeepTags(IEnumerable<Instance> before, IEnumerable<Instance> after)
+        {
+            Dictionary<long, string> tags = new Dictionary<long, string>();
+            foreach (Instance instance in before)
+            {
+                tags[instance.InstanceID] = instance.Tag;
+            }
+            string tag;
+            foreach (Instance instance in after)
+            {
+                if (tags.TryGetValue(instance.InstanceID, out tag))
+                {
+                    instance.Tag = tag;
+                }
             }
         }
 

@@ -68,8 +68,8 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         protected PatientThumbnailViewModel _selectedPatient;
         protected BaseImageViewModel _selectedImageView;
         protected SelectedMultiLayout _selectedLayout = SelectedMultiLayout.Layout1x1;
-        protected FMXMode _selectedFMXMode = FMXMode.Bitewing4;
-        protected FMXViewMode _selectedFMXLayoutMode = FMXViewMode.FMXView4;
+        protected FMXMode _selectedFMXMode = FirstFMXMode(CommonConfig.Handle.SelectedFMXViewMode);
+        protected FMXViewMode _selectedFMXLayoutMode = CommonConfig.Handle.SelectedFMXViewMode;
         protected LayoutType _selectedFMXLayout = LayoutType.LayoutIvoryCameraFMX;
         protected bool _isBeforeEnable;
         protected bool _isNextEnable;
@@ -196,8 +196,16 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
             {
                 _selectedFMXLayoutMode = value;
                 NotifyPropertyChanged("SelectedFMXLayoutMode");
-                SetFMXMode(value == FMXViewMode.FMXView10 ? FMXMode.FMX10 : FMXMode.Bitewing4);
+                SetFMXMode(FirstFMXMode(value));
             }
+        }
+
+        /// <summary>
+        /// The mode an FMX view set starts with.
+        /// </summary>
+        public static FMXMode FirstFMXMode(FMXViewMode viewMode)
+        {
+            return viewMode == FMXViewMode.FMXView10 ? FMXMode.FMX10 : FMXMode.Bitewing4;
         }
 
         public bool IsBitewing4 { get { return _selectedFMXMode == FMXMode.Bitewing4; } set { if (value) { SetFMXMode(FMXMode.Bitewing4); } } }
@@ -290,8 +298,15 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
                     case "Older": if (OlderSeries != null) { OlderSeries(); } break;
                     case "Newer": if (NewerSeries != null) { NewerSeries(); } break;
                     case "History": if (BeforeImageCall != null) { BeforeImageCall(_selectedImageView); } break;
-                    case "FullScreen": if (FullScreenCall != null) { FullScreenCall(); } break;
-                    case "Calibration": if (CalibrationEvent != null) { CalibrationEvent(); } break;
+                    case "FullScreen": OpenFullScreen(); break;
+                    case "Calibration":
+                        if (CalibrationEvent != null)
+                        {
+                            CalibrationEvent();
+                        }
+                        // The button shows the mode, not its own click.
+                        NotifyPropertyChanged("IsCalibrationMode");
+                        break;
                     case "Save": if (SaveEvent != null) { SaveEvent(); } break;
                     case "Print": if (PrintEvent != null) { PrintEvent(); } break;
                     case "Compare": if (CompareEvent != null) { CompareEvent(); } break;
@@ -309,6 +324,17 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
             catch (Exception ex)
             {
                 LogWriter.WriteException(ex);
+            }
+        }
+
+        /// <summary>
+        /// As a double click: an empty view does not open full screen.
+        /// </summary>
+        protected void OpenFullScreen()
+        {
+            if (FullScreenCall != null && _selectedImageView != null && _selectedImageView.TargetInstance != null)
+            {
+                FullScreenCall();
             }
         }
 

@@ -59,6 +59,7 @@ namespace Ray.Aproject.ImageViewModule.Views
             {
                 viewModel.ButtonClick((string)((FrameworkElement)sender).Tag);
             }
+            // A click toggles its own button; the checked one is the chosen tool's.
             ShowMouseType();
         }
 

@@ -21,7 +21,7 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.FMXViewModel
         public event FMXViewRefreshed FMXViewRefreshedEvent;
 
         #region Fields
-        protected FMXMode _fmxLayoutMode = FMXMode.Bitewing4;
+        protected FMXMode _fmxLayoutMode = ViewToolbarViewModel.FirstFMXMode(CommonConfig.Handle.SelectedFMXViewMode);
         protected PatientThumbnailViewModel _selectedPatient;
         protected ObservableCollection<BaseImageViewModel> _slots = new ObservableCollection<BaseImageViewModel>();
         protected ObservableCollection<BaseImageViewModel> _displaySlots = new ObservableCollection<BaseImageViewModel>();
@@ -154,6 +154,7 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.FMXViewModel
                         .Where(s => !_rejectedSeries.Contains(s.SeriesID) && (_isCameraLayout ? s.Modality == "XC" : (s.Modality == "IO" || s.Modality == "RIO")))
                         .SelectMany(s => s)
                         .OrderBy(i => i.AcquisitionDate).ThenBy(i => i.InstanceID);
+                    KeepTags(_slots.Where(s => s.TargetInstance != null).Select(s => s.TargetInstance), instances);
                     foreach (Instance instance in instances)
                     {
                         if (instance.InstanceNumber >= 1 && instance.InstanceNumber <= _slots.Count)

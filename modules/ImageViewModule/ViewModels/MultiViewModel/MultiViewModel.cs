@@ -148,10 +148,14 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.MultiViewModel
             {
                 foreach (BaseImageViewModel view in ViewsOf(patient))
                 {
-                    long seriesID = view.TargetSeries.SeriesID;
+                    Series before = view.TargetSeries;
                     int index = view.InstanceIndex;
                     view.SaveSeries(true);
-                    Series series = patient.SelectMany(s => s).FirstOrDefault(s => s.SeriesID == seriesID && s.Count > 0);
+                    Series series = patient.SelectMany(s => s).FirstOrDefault(s => s.SeriesID == before.SeriesID && s.Count > 0);
+                    if (series != null)
+                    {
+                        KeepTags(before, series);
+                    }
                     view.TargetSeries = series;
                     if (series != null && index >= 0)
                     {

@@ -21,7 +21,8 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.ThumbnailViewModel
         #region Fields
         protected Series _targetSeries;
         protected Instance _targetInstance;
-        protected BitmapSource _thumbnail;
+        // A frozen BitmapSource, held as object so the panel's rules run without WPF.
+        protected object _thumbnail;
         protected bool _isSelected;
         #endregion
 
@@ -42,15 +43,7 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.ThumbnailViewModel
             get { return _targetInstance; }
         }
 
-        /// <summary>
-        /// The instance whose picture the thumbnail shows.
-        /// </summary>
-        public Instance ShownInstance
-        {
-            get { return _targetInstance ?? (_targetSeries != null && _targetSeries.Count > 0 ? _targetSeries[0] : null); }
-        }
-
-        public BitmapSource Thumbnail
+        public object Thumbnail
         {
             get { return _thumbnail; }
         }
@@ -91,7 +84,7 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.ThumbnailViewModel
         {
             try
             {
-                Instance instance = ShownInstance;
+                Instance instance = _targetInstance ?? (_targetSeries != null && _targetSeries.Count > 0 ? _targetSeries[0] : null);
                 if (instance == null)
                 {
                     return;

@@ -97,7 +97,7 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.ThumbnailViewModel
         /// <summary>
         /// Reads the patient's studies, series and images from the database (when isReload or
         /// nothing is loaded yet) and makes the thumbnails. The chosen thumbnail stays when it is
-        /// still there; otherwise the newest (isSelectLast) or the first is chosen.
+        /// still there and not isSelectLast; otherwise the newest (the first) is chosen.
         /// </summary>
         public void LoadSeries(bool isReload, bool isSelectLast)
         {
@@ -147,15 +147,14 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.ThumbnailViewModel
                         _targetImages.Add(new DicomThumbnailItemViewModel(series, null));
                     }
                 }
-                foreach (DicomThumbnailItemViewModel item in _targetImages)
-                {
-                    item.LoadThumbnail();
-                }
-
                 DicomThumbnailItemViewModel current = _targetImages.FirstOrDefault(t => !isSelectLast && selectedSeries != null
                     && t.TargetSeries.SeriesID == selectedSeries.SeriesID
                     && (selectedInstance == null || t.TargetInstance == null || t.TargetInstance.InstanceID == selectedInstance.InstanceID));
                 CurrentThumbnail = current ?? _targetImages.FirstOrDefault();
+                foreach (DicomThumbnailItemViewModel item in _targetImages)
+                {
+                    item.LoadThumbnail();
+                }
             }
             catch (Exception ex)
             {

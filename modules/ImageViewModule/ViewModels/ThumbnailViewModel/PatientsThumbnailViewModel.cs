@@ -47,7 +47,6 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.ThumbnailViewModel
 
         #region Fields
         protected ObservableCollection<PatientThumbnailViewModel> _patients = new ObservableCollection<PatientThumbnailViewModel>();
-        protected Dictionary<PatientThumbnailViewModel, Patient> _targetPatients = new Dictionary<PatientThumbnailViewModel, Patient>();
         protected PatientThumbnailViewModel _currentPatient;
         protected int _windowCount = 1;
         #endregion
@@ -63,7 +62,7 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.ThumbnailViewModel
 
         public Dictionary<PatientThumbnailViewModel, Patient> TargetPatients
         {
-            get { return _targetPatients; }
+            get { return _patients.ToDictionary(p => p, p => p.TargetPatient); }
         }
 
         public PatientThumbnailViewModel CurrentPatient
@@ -105,7 +104,6 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.ThumbnailViewModel
                     viewModel.PropertyChanged += OnPatientPropertyChanged;
                     viewModel.LoadSeries(false, isAcquisition);
                     _patients.Add(viewModel);
-                    _targetPatients.Add(viewModel, patient);
                     NotifyPropertyChanged("PatientsCount");
                 }
                 SetCurrentPatient(viewModel);
@@ -147,7 +145,6 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.ThumbnailViewModel
                 int index = _patients.IndexOf(viewModel);
                 viewModel.PropertyChanged -= OnPatientPropertyChanged;
                 _patients.Remove(viewModel);
-                _targetPatients.Remove(viewModel);
                 NotifyPropertyChanged("PatientsCount");
                 if (_currentPatient == viewModel)
                 {
@@ -360,6 +357,8 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.ThumbnailViewModel
                         else if (RejectThumbnailEvent != null)
                         {
                             RejectThumbnailEvent(copy);
+                            // The handler marks the study deleted; reading the patient again drops its thumbnail.
+                            GetPatient(item.TargetSeries.Parent.Parent).LoadSeries(true, false);
                         }
                         break;
                     case "EditFMX":
@@ -415,7 +414,6 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.ThumbnailViewModel
                 viewModel.Dispose();
             }
             _patients.Clear();
-            _targetPatients.Clear();
             _currentPatient = null;
         }
         #endregion
