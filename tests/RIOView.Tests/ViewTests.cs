@@ -138,7 +138,7 @@ namespace RIOView.Tests
             toolbar.FMXLayoutSelectionChanged += mode => raised.Add(mode);
             toolbar.IsFMXViewModeChanged += isFMX => raised.Add(isFMX);
 
-            // Two views stacked: the multi view, the thumbnail menu and the multi print read Layout2x2.
+            // Two views side by side: the multi view, the thumbnail menu and the multi print read Layout1x2.
             toolbar.ButtonClick("Layout2x1");
             Assert.Equal(ViewToolbarViewModel.SelectedMultiLayout.Layout2x1, toolbar.SelectedLayout);
             toolbar.ButtonClick("Layout2x2");
@@ -146,7 +146,7 @@ namespace RIOView.Tests
             toolbar.SelectedFMXLayoutMode = FMXViewMode.FMXView10;
             toolbar.ButtonClick("SwitchView");
 
-            Assert.Equal(new object[] { LayoutType.Layout2x2, LayoutType.Layout4x4, LayoutType.LayoutIvoryCameraOne, FMXMode.FMX10, true }, raised);
+            Assert.Equal(new object[] { LayoutType.Layout1x2, LayoutType.Layout4x4, LayoutType.LayoutIvoryCameraOne, FMXMode.FMX10, true }, raised);
             Assert.Equal(FMXMode.FMX10, toolbar.SelectedFMXMode);
             Assert.True(toolbar.IsFMXViewMode);
         }

@@ -258,16 +258,17 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         }
 
         /// <summary>
-        /// The multi view layout as the LayoutType the main window passes on.
+        /// The multi view layout as the LayoutType the main window passes on. A SelectedMultiLayout
+        /// names columns by rows: 2x1 is two views side by side (as the compare print uses it).
         /// </summary>
         public static LayoutType ToLayoutType(SelectedMultiLayout layout)
         {
             switch (layout)
             {
-                case SelectedMultiLayout.Layout1x2: return LayoutType.Layout1x2;
-                case SelectedMultiLayout.Layout2x1: return LayoutType.Layout2x2;
-                case SelectedMultiLayout.Layout1x3: return LayoutType.Layout1x3;
-                case SelectedMultiLayout.Layout3x1: return LayoutType.Layout3x3;
+                case SelectedMultiLayout.Layout1x2: return LayoutType.Layout2x2;
+                case SelectedMultiLayout.Layout2x1: return LayoutType.Layout1x2;
+                case SelectedMultiLayout.Layout1x3: return LayoutType.Layout3x3;
+                case SelectedMultiLayout.Layout3x1: return LayoutType.Layout1x3;
                 case SelectedMultiLayout.Layout2x2: return LayoutType.Layout4x4;
                 default: return LayoutType.Layout1x1;
             }
