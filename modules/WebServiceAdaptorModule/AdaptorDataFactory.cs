@@ -51,14 +51,6 @@ namespace Ray.Aproject.WebServiceAdaptorModule
             return new VolumeInformation();
         }
 
-        /// <summary>
-        /// The patient object (without studies) of a patient row.
-        /// </summary>
-        public static Patient CreatePatient(PatientInformation info)
-        {
-            return new Patient((int)(info.PatientIndex ?? -1), info.PatientID, info.PatientName, info.PatientSex, info.PatientBirth);
-        }
-
         #endregion
 
         #region Patient tree

@@ -146,7 +146,7 @@ namespace RIOView.Tests
             Assert.Equal(new[] { patients[0].PatientIndex.Value, studies[0].StudyIndex }, completed[0]);
 
             // The study as the viewer loads it: two series, their images copied into the volume.
-            Patient patient = AdaptorDataFactory.CreatePatient(patients[0]);
+            Patient patient = new Patient((int)patients[0].PatientIndex.Value, patients[0].PatientID, patients[0].PatientName, patients[0].PatientSex, patients[0].PatientBirth);
             Assert.True(AdaptorDataFactory.SearchPatientInformation(ref patient, -1));
             Study study = patient[0];
             Assert.True(AdaptorDataFactory.SearchStudyInformationForStandAlone(ref study));
