@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -11,6 +12,9 @@ namespace Ray.Aproject.ImageViewModule.Views.ThumbnailView
     /// </summary>
     public partial class PatientsThumbnailView : UserControl
     {
+        private DicomThumbnailItemViewModel _dragItem;
+        private Point _dragStart;
+
         public PatientsThumbnailView()
         {
             InitializeComponent();
@@ -39,7 +43,24 @@ namespace Ray.Aproject.ImageViewModule.Views.ThumbnailView
             }
             else
             {
+                _dragItem = item;
+                _dragStart = e.GetPosition(this);
                 ViewModel.ClickThumbnail(item);
+            }
+        }
+
+        /// <summary>
+        /// Dragging a pressed thumbnail carries it to an image view of the multi view.
+        /// </summary>
+        private void OnThumbnailMouseMove(object sender, MouseEventArgs e)
+        {
+            Vector moved = e.GetPosition(this) - _dragStart;
+            if (e.LeftButton == MouseButtonState.Pressed && _dragItem != null && _dragItem == ItemOf(sender)
+                && (Math.Abs(moved.X) > SystemParameters.MinimumHorizontalDragDistance || Math.Abs(moved.Y) > SystemParameters.MinimumVerticalDragDistance))
+            {
+                DicomThumbnailItemViewModel item = _dragItem;
+                _dragItem = null;
+                DragDrop.DoDragDrop((DependencyObject)sender, item, DragDropEffects.Copy);
             }
         }
 
