@@ -130,6 +130,25 @@ namespace RIOView.Tests
         }
 
         [Fact]
+        public void StudyWhoseWorklistEntryWasRejectedIsNotShown()
+        {
+            CommonConfig.Handle.ThumbnailType = ThumbnailType.SERIES;
+            PatientsThumbnailViewModel panel = new PatientsThumbnailViewModel();
+            Patient patient = AddPatient("V3", 2021, 2022);
+            Study[] studies;
+            Assert.True(DataConnector.Handle.SearchStudy(new Study { PatientIndex = patient.PatientIndex }, out studies));
+            MWLInformation mwl = AdaptorDataFactory.CreateMWLInformation();
+            mwl.PatientIndex = patient.PatientIndex;
+            mwl.StudyIndex = studies.First(s => s.StudyDate.Year == 2022).StudyIndex;
+            mwl.IsReject = true;
+            long mwlIndex;
+            Assert.True(DataConnector.Handle.AddTempMWL(mwl, out mwlIndex));
+
+            panel.InsertPatient(patient, false);
+            Assert.Equal(new[] { 2021 }, panel.CurrentPatient.TargetImages.Select(t => t.TargetSeries.Parent.StudyDate.Year));
+        }
+
+        [Fact]
         public void ViewToolbarButtonsRaiseTheLayoutAndModesTheViewsAndPrintRead()
         {
             ViewToolbarViewModel toolbar = new ViewToolbarViewModel();

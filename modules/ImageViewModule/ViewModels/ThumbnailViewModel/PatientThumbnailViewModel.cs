@@ -114,6 +114,14 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.ThumbnailViewModel
                     AdaptorDataFactory.SearchPatientInformation(ref patient, -1);
                     foreach (Study item in patient.ToList())
                     {
+                        // A study whose worklist entry was rejected (the viewer's reject) is not shown.
+                        bool isRejected = false;
+                        DataConnector.Handle.SearchMWLRejectInfo(item.StudyIndex, ref isRejected);
+                        if (isRejected)
+                        {
+                            patient.Remove(item);
+                            continue;
+                        }
                         Study study = item;
                         AdaptorDataFactory.SearchStudyInformationForStandAlone(ref study);
                         foreach (Series entry in study.ToList())

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Ray.Aproject.ConfigModule;
 using Ray.Aproject.ImageViewModule.ViewModels.ThumbnailViewModel;
 
 namespace Ray.Aproject.ImageViewModule.Views.ThumbnailView
@@ -115,6 +116,10 @@ namespace Ray.Aproject.ImageViewModule.Views.ThumbnailView
                 if (item != null && int.TryParse((string)item.Tag, out index))
                 {
                     item.Visibility = index <= ViewModel.WindowCount ? Visibility.Visible : Visibility.Collapsed;
+                }
+                else if (item != null && (string)item.Tag == "Reject")
+                {
+                    item.Visibility = CommonConfig.Handle.IsRejectEnableForViewer ? Visibility.Visible : Visibility.Collapsed;
                 }
             }
             ViewModel.MenuOpened(true);
