@@ -204,14 +204,14 @@ namespace Ray.Aproject.SmartDent
 
 					if (null != _viewToolbarViewModel && null != _patientsThumbnailViewModel.CurrentPatient)
 					{
-						// A patient already in the toolbar list is not added again and keeps the
-						// current selection.
+						// A patient already in the toolbar list is not added again; the acquisition
+						// below runs for the toolbar's selected patient.
 						if (!_viewToolbarViewModel.Patients.Contains(_patientsThumbnailViewModel.CurrentPatient))
 						{
 							_viewToolbarViewModel.Patients.Add(_patientsThumbnailViewModel.CurrentPatient);
-
-							_viewToolbarViewModel.SelectedPatient = _patientsThumbnailViewModel.CurrentPatient;
 						}
+
+						_viewToolbarViewModel.SelectedPatient = _patientsThumbnailViewModel.CurrentPatient;
 
 						IsFMXViewMode = true;
 
@@ -278,9 +278,9 @@ namespace Ray.Aproject.SmartDent
 						if (!_viewToolbarViewModel.Patients.Contains(_patientsThumbnailViewModel.CurrentPatient))
 						{
 							_viewToolbarViewModel.Patients.Add(_patientsThumbnailViewModel.CurrentPatient);
-
-							_viewToolbarViewModel.SelectedPatient = _patientsThumbnailViewModel.CurrentPatient;
 						}
+
+						_viewToolbarViewModel.SelectedPatient = _patientsThumbnailViewModel.CurrentPatient;
 
 						IsFMXViewMode = true;
 

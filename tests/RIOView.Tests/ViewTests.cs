@@ -169,5 +169,39 @@ namespace RIOView.Tests
             Assert.Equal(FMXMode.FMX10, toolbar.SelectedFMXMode);
             Assert.True(toolbar.IsFMXViewMode);
         }
+
+        [Fact]
+        public void AStudyAddedAfterAnAcquisitionIsReadAndTheViewsAreToldEvenByAnUnknownIndex()
+        {
+            CommonConfig.Handle.ThumbnailType = ThumbnailType.SERIES;
+            PatientsThumbnailViewModel panel = new PatientsThumbnailViewModel();
+            Patient patient = AddPatient("V3", 2021);
+            panel.InsertPatient(patient, false);
+            List<PatientThumbnailViewModel> loaded = new List<PatientThumbnailViewModel>();
+            panel.PatientLoadCompleted += p => loaded.Add(p);
+
+            Study study = new Study();
+            study.PatientIndex = patient.PatientIndex;
+            study.StudyDate = new DateTime(2024, 1, 1);
+            long studyIndex = -1;
+            Assert.True(DataConnector.Handle.AddStudy(study, ref studyIndex));
+            Series series = new Series();
+            series.StudyIndex = studyIndex;
+            series.Modality = "IO";
+            long seriesID = -1;
+            Assert.True(DataConnector.Handle.AddSeries(series, ref seriesID));
+            InstanceInformation image = new InstanceInformation();
+            image.SeriesID = seriesID;
+            image.InstanceNumber = 1;
+            image.ImagePath = "1.dcm";
+            long instanceID = -1;
+            Assert.True(DataConnector.Handle.AddInstance(image, ref instanceID));
+
+            Assert.Equal(studyIndex, panel.AddNewStudy(patient.PatientIndex, (int)studyIndex).StudyIndex);
+            Assert.Equal(2024, panel.CurrentPatient.CurrentThumbnail.TargetSeries.Parent.StudyDate.Year);
+            // The capture call passes what the program returned, which names no study.
+            Assert.Null(panel.AddNewStudy(patient.PatientIndex, int.MaxValue));
+            Assert.Equal(new[] { panel.CurrentPatient, panel.CurrentPatient }, loaded);
+        }
     }
 }

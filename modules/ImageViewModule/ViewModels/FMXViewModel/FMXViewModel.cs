@@ -179,11 +179,13 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.FMXViewModel
         }
 
         /// <summary>
-        /// Shows the selected patient's images again (after they were saved or changed).
+        /// Shows the selected patient's images again (after they were saved or changed). A slot
+        /// keeping its image reads it again, with the Tag another view (full screen, multi) wrote.
         /// </summary>
         public override void Reload()
         {
             Save();
+            base.Reload();
             Refresh();
         }
 

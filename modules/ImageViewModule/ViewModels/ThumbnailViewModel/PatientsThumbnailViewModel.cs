@@ -197,7 +197,8 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.ThumbnailViewModel
 
         /// <summary>
         /// Reloads an opened patient after a study was added; the new study, or null when the
-        /// patient is not opened or the study is not found.
+        /// patient is not opened or the study is not found. PatientLoadCompleted tells the views
+        /// showing the patient (the FMX view) to read its new images.
         /// </summary>
         public Study AddNewStudy(int patientIndex, int studyIndex)
         {
@@ -209,6 +210,10 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.ThumbnailViewModel
                     return null;
                 }
                 viewModel.LoadSeries(true, true);
+                if (PatientLoadCompleted != null)
+                {
+                    PatientLoadCompleted(viewModel);
+                }
                 return viewModel.TargetPatient.FirstOrDefault(s => s.StudyIndex == studyIndex);
             }
             catch (Exception ex)
