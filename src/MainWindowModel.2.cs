@@ -452,7 +452,8 @@ namespace Ray.Aproject.SmartDent
 						// The whole body is marshalled back to the UI thread, so the worker thread
 						// only hands off the work; the wait dialog, message boxes and bound
 						// properties must all be touched on the dispatcher.
-						this._mainWindow.Dispatcher.Invoke(new Action(() =>
+						// At Normal priority it runs after the view loads queued by OnWindowLoaded.
+						this._mainWindow.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
 						{
 							try
 							{

@@ -67,7 +67,7 @@ namespace Ray.Aproject.ConfigModule
         public string ConfigPath { get; set; }
 
         /// <summary>
-        /// Whether the last Load read the file.
+        /// Whether the file holds these values: the last Load read it or a Save wrote it.
         /// </summary>
         [XmlIgnore]
         public bool IsLoaded { get; set; }
@@ -307,7 +307,11 @@ namespace Ray.Aproject.ConfigModule
 
         public void Save()
         {
-            ConfigFile.Save(this, FilePath, IsLoaded);
+            // A file this run has written holds these values, so later saves may replace it.
+            if (ConfigFile.Save(this, FilePath, IsLoaded))
+            {
+                IsLoaded = true;
+            }
         }
 
         public void LoadPassword()

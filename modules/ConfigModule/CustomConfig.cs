@@ -64,7 +64,10 @@ namespace Ray.Aproject.ConfigModule
 
         public void Save()
         {
-            ConfigFile.Save(this, FilePath, IsLoaded);
+            if (ConfigFile.Save(this, FilePath, IsLoaded))
+            {
+                IsLoaded = true;
+            }
         }
 
         #endregion

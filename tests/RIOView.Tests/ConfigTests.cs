@@ -82,15 +82,17 @@ namespace RIOView.Tests
             try
             {
                 common.ConfigPath = folder;
-                config.MachineModelName = "Model-A";
+                config.MachineModelName = "Model-0";
 
                 Assert.False(config.Load());
                 Assert.False(config.IsLoaded);
-                Assert.Equal("Model-A", config.MachineModelName);
+                Assert.Equal("Model-0", config.MachineModelName);
 
-                // Missing: saving writes the file.
+                // Missing: saving writes the file, and later saves of the same run replace it.
                 config.Save();
-                Assert.True(File.Exists(file));
+                config.MachineModelName = "Model-A";
+                config.Save();
+                Assert.Contains("Model-A", File.ReadAllText(file));
 
                 File.WriteAllText(file, "<AdministratorConfig><MachineModelName>Model-B");
                 Assert.False(config.Load());

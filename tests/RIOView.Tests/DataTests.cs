@@ -302,6 +302,10 @@ namespace RIOView.Tests
             ServerConnection server = new ServerConnection();
             Assert.True(server.ServerVerify(RIOVIEWTYPE.RIOVIEWCLIENT, "127.0.0.1", "rioview", "rioview"));
 
+            // A server is checked at the address given, the one the configuration screen stores.
+            CommonConfig.Handle.SQLServerIP = "nothing.invalid";
+            Assert.True(server.ServerVerify(RIOVIEWTYPE.RIOVIEWSERVER, "127.0.0.1", null, null));
+
             DatabaseConfig.Handle.Port = FreePort();
             Assert.False(ServerConnectionManager.Handle.ServerVerify(true, RIOVIEWTYPE.RIOVIEWCLIENT, "127.0.0.1", "rioview", "rioview"));
             Assert.False(ServerConnectionManager.Handle.IsValid);

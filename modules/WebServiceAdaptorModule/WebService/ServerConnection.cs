@@ -46,7 +46,9 @@ namespace Ray.Aproject.WebServiceAdaptorModule.WebService
 
                 if (service == SERVICETYPE.Postgresql)
                 {
-                    string host = isClient ? ip : CommonConfig.Handle.SQLServerIP;
+                    // The address being verified (the configuration screen passes the one it
+                    // will store as SQLServerIP); without one, the stored address.
+                    string host = (isClient || !string.IsNullOrEmpty(ip)) ? ip : CommonConfig.Handle.SQLServerIP;
                     if (string.IsNullOrWhiteSpace(host))
                     {
                         ErrorMessage = "No database server address is set.";
