@@ -396,6 +396,16 @@ namespace Ray.Aproject.SmartDent
             Model.RefreshPatients();
         }
 
+        private void OnOlderInstanceClick(object sender, RoutedEventArgs e)
+        {
+            Model.OlderInstance();
+        }
+
+        private void OnNewerInstanceClick(object sender, RoutedEventArgs e)
+        {
+            Model.NewerInstance();
+        }
+
         /// <summary>
         /// Checking the config toggle (by a click or by the model) prepares the configuration
         /// screen first, while it is still hidden, and then shows it.
