@@ -376,16 +376,6 @@ namespace Ray.Aproject.SmartDent
             Model.CloseWindow();
         }
 
-        private void OnNormalClick(object sender, RoutedEventArgs e)
-        {
-            Model.MultiViewClick();
-        }
-
-        private void OnFMXClick(object sender, RoutedEventArgs e)
-        {
-            Model.FMXViewClick();
-        }
-
         private void OnExportClick(object sender, RoutedEventArgs e)
         {
             Model.ClickedExport();
@@ -428,10 +418,11 @@ namespace Ray.Aproject.SmartDent
         }
 
         /// <summary>
-        /// Each menu toggle is its own group: the one turned on pushes its true to the model first
-        /// and the others are turned off afterwards, so the model's setters and click methods still
-        /// see the screen being left (calibration applied on leaving the multi view, FMX edits
-        /// saved before the multi view reloads). The last toggle turned on wins.
+        /// Each menu toggle is its own group: the one turned on pushes its true to the model first,
+        /// then the Multi or FMX view is switched to and the others are turned off, so the model's
+        /// setters and click methods still see the screen being left (calibration applied on
+        /// leaving the multi view, FMX edits saved before the multi view reloads). A check made in
+        /// code switches the view as a click does. The last toggle turned on wins.
         /// </summary>
         private void OnMenuChecked(object sender, RoutedEventArgs e)
         {
@@ -439,6 +430,14 @@ namespace Ray.Aproject.SmartDent
             OnScreenToggled(sender, e);
             Dispatcher.BeginInvoke(new Action(() =>
             {
+                if (sender == _checkedMenu && sender == _normalButton)
+                {
+                    Model.MultiViewClick();
+                }
+                else if (sender == _checkedMenu && sender == _fmxButton)
+                {
+                    Model.FMXViewClick();
+                }
                 foreach (RadioButton button in new RadioButton[] { _searchButton, _normalButton, _fmxButton, _exportButton, _importButton })
                 {
                     if (button != _checkedMenu && button.IsChecked == true)

@@ -340,11 +340,13 @@ namespace Ray.Aproject.SmartDent
 					if (null != _mainWindow)
 					{
 						_mainWindow.ImageViewButton.IsEnabled = true;
-						_mainWindow.ImageViewButton.IsChecked = true;
+						_mainWindow.FMXViewButton.IsChecked = false;
 
 						_mainWindow.FMXViewButton.IsEnabled = true;
 
-						// The view button is checked according to the view the user last chose.
+						// The view button is checked according to the view the user last chose; the
+						// check switches to that view, and FMX, unchecked above, shows the opened
+						// patient even when it was already shown.
 						if (CommonConfig.Handle.IsFMXViewLastCheck)
 						{
 							_mainWindow.FMXViewButton.IsChecked = true;
