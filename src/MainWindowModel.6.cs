@@ -402,7 +402,7 @@ namespace Ray.Aproject.SmartDent
         {
             try
             {
-                IsFMXViewMode = isFMXViewMode;
+                (isFMXViewMode ? _mainWindow.FMXViewButton : _mainWindow.ImageViewButton).IsChecked = true;
             }
             catch (Exception ex)
             {
