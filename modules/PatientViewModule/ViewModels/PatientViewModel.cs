@@ -25,7 +25,7 @@ namespace Ray.Aproject.PatientViewModule.ViewModels
         private string _name = string.Empty;
         private DateTime? _startDate = null;
         private DateTime? _endDate = null;
-        private bool _isSearchable = true;
+        private volatile bool _isSearchable = true;
         private bool _isScanner = false;
         private ObservableCollection<Patient> _patients = new ObservableCollection<Patient>();
         private Patient _selectedItem = null;
