@@ -1004,8 +1004,8 @@ namespace Ray.Aproject.SmartDent
         private bool _isPlaying;
 
         /// <summary>
-        /// When closing is not allowed, e.Cancel keeps the window open, yet Dispose and the import
-        /// view's Dispose still run, so the model is torn down either way.
+        /// When closing is not allowed, e.Cancel keeps the window open and working; an allowed
+        /// close tears the model down once and saves the common settings (window state, last view).
         /// </summary>
         public void ClosingMainWindow(object sender, CancelEventArgs e)
         {
@@ -1017,9 +1017,12 @@ namespace Ray.Aproject.SmartDent
                     if (!IsPossibleClosed)
                     {
                         e.Cancel = true;
+                        return;
                     }
+                    _isRun = false;
                     Dispose();
                     _mainWindow.ImportView.Dispose();
+                    CommonConfig.Handle.Save();
                 }
             }
             catch (Exception ex)
@@ -1032,12 +1035,10 @@ namespace Ray.Aproject.SmartDent
         {
             try
             {
-                // _isRun guards against re-entry, because Close raises Closing and Closed, which
-                // call back into this model; only the first call disposes and closes.
+                // Closing checks whether closing is allowed and disposes; _isRun, cleared there,
+                // keeps Closed from closing again.
                 if (_mainWindow != null && _isRun)
                 {
-                    _isRun = false;
-                    Dispose();
                     _mainWindow.Close();
                 }
             }
