@@ -42,9 +42,9 @@ namespace Ray.Aproject.SmartDent
                 if (e != null && e.Args != null && e.Args.Length > 1)
                 {
                     GarleviaSync.Handle.PatientID = e.Args[0];
-                    // Parentheses become spaces, single quotes are doubled and the ends are
-                    // trimmed, e.g. "Kim (A)" becomes "Kim  A".
-                    GarleviaSync.Handle.PatientName = e.Args[1].Replace('(', ' ').Replace(')', ' ').Replace("'", "''").TrimStart(' ').TrimEnd(' ');
+                    // Parentheses become spaces and the ends are trimmed, e.g. "Kim (A)" becomes
+                    // "Kim  A".
+                    GarleviaSync.Handle.PatientName = e.Args[1].Replace('(', ' ').Replace(')', ' ').TrimStart(' ').TrimEnd(' ');
                     // Birth and sex are read only when both are present; a bad date or number
                     // throws and is logged, and startup stops.
                     if (e.Args.Length > 3)
