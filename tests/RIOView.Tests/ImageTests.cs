@@ -1,8 +1,13 @@
+using Ray.Aproject.ConfigModule;
 using Ray.Aproject.ImageViewModule.Imaging;
 using Xunit;
 
 namespace RIOView.Tests
 {
+    /// <summary>
+    /// Lengths read the configured unit and decimals, so these share a collection with the config tests.
+    /// </summary>
+    [Collection("CommonConfig")]
     public class ImageTests
     {
         private static byte[] LittleEndian(params int[] values)
@@ -101,17 +106,35 @@ namespace RIOView.Tests
         }
 
         [Fact]
-        public void LengthIsInPixelsUntilCalibratedThenInMillimetres()
+        public void LengthIsInPixelsUntilCalibratedThenInTheConfiguredUnitAndDecimals()
         {
-            double pixels = MeasureGeometry.PathLength(new double[] { 0, 0, 30, 40, 30, 100 });
-            Assert.Equal(110, pixels, 6);
-            Assert.Equal("110.0 px", MeasureGeometry.FormatLength(pixels, 0));
+            CommonConfig config = CommonConfig.Handle;
+            UnitOfLengthType oldUnit = config.UnitOfLength;
+            string oldCiphers = config.CiphersString;
+            try
+            {
+                config.UnitOfLength = UnitOfLengthType.INCH;
+                config.CiphersString = "0.000";
+                double pixels = MeasureGeometry.PathLength(new double[] { 0, 0, 30, 40, 30, 100 });
+                Assert.Equal(110, pixels, 6);
+                Assert.Equal("110.000 px", MeasureGeometry.FormatLength(pixels, 0));
 
-            // A 50-pixel line drawn over a 10 mm reference gives 0.2 mm per pixel.
-            double spacing = MeasureGeometry.CalibrationSpacing(MeasureGeometry.Distance(0, 0, 30, 40), 10);
-            Assert.Equal(0.2, spacing, 6);
-            Assert.Equal("22.00 mm", MeasureGeometry.FormatLength(pixels, spacing));
-            Assert.Equal(0, MeasureGeometry.CalibrationSpacing(0, 10));
+                // A 50-pixel line drawn over a 10 mm reference gives 0.2 mm per pixel: 22 mm.
+                double spacing = MeasureGeometry.CalibrationSpacing(MeasureGeometry.Distance(0, 0, 30, 40), 10);
+                Assert.Equal(0.2, spacing, 6);
+                Assert.Equal("0.866 in", MeasureGeometry.FormatLength(pixels, spacing));
+                config.UnitOfLength = UnitOfLengthType.MM;
+                config.CiphersString = "0.00";
+                Assert.Equal("22.00 mm", MeasureGeometry.FormatLength(pixels, spacing));
+                config.UnitOfLength = UnitOfLengthType.PIXCEL;
+                Assert.Equal("110.00 px", MeasureGeometry.FormatLength(pixels, spacing));
+                Assert.Equal(0, MeasureGeometry.CalibrationSpacing(0, 10));
+            }
+            finally
+            {
+                config.UnitOfLength = oldUnit;
+                config.CiphersString = oldCiphers;
+            }
         }
 
         [Fact]

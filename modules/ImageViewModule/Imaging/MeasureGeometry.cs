@@ -1,11 +1,12 @@
 using System;
 using System.Globalization;
+using Ray.Aproject.ConfigModule;
 
 namespace Ray.Aproject.ImageViewModule.Imaging
 {
     /// <summary>
     /// Geometry of the measure tools in image pixels (no WPF). A pixel spacing above 0 (mm per
-    /// pixel, from the file or from a calibration) turns lengths into millimetres.
+    /// pixel, from the file or from a calibration) turns lengths into the configured unit.
     /// </summary>
     public static class MeasureGeometry
     {
@@ -65,15 +66,21 @@ namespace Ray.Aproject.ImageViewModule.Imaging
         }
 
         /// <summary>
-        /// A length for display: "12.34 mm" with a pixel spacing, "123.4 px" without.
+        /// A length for display in the configured unit (mm, or inch = mm / 25.4) with the configured
+        /// decimals; in px when the unit is pixels or there is no pixel spacing.
         /// </summary>
         public static string FormatLength(double pixels, double pixelSpacing)
         {
-            if (pixelSpacing > 0)
+            string format = "{0:" + CommonConfig.Handle.CiphersString + "} ";
+            if (pixelSpacing > 0 && CommonConfig.Handle.UnitOfLength == UnitOfLengthType.MM)
             {
-                return string.Format(CultureInfo.InvariantCulture, "{0:0.00} mm", pixels * pixelSpacing);
+                return string.Format(CultureInfo.InvariantCulture, format + "mm", pixels * pixelSpacing);
             }
-            return string.Format(CultureInfo.InvariantCulture, "{0:0.0} px", pixels);
+            if (pixelSpacing > 0 && CommonConfig.Handle.UnitOfLength == UnitOfLengthType.INCH)
+            {
+                return string.Format(CultureInfo.InvariantCulture, format + "in", pixels * pixelSpacing / 25.4);
+            }
+            return string.Format(CultureInfo.InvariantCulture, format + "px", pixels);
         }
 
         public static string FormatAngle(double degrees)
