@@ -123,6 +123,10 @@ namespace Ray.Aproject.SmartDent
 
             try
             {
+                // The print reads each image's Tag: the FMX slots and a full-screen view write
+                // what they show.
+                _fmxViewModel.UpdateInstanceTags();
+                _currentViewContainer.UpdateInstanceTags();
                 view = new FMXPrintView();
                 viewmodel = new FMXPrintViewModel(list, _viewToolbarViewModel.SelectedLayoutFMX, _viewToolbarViewModel.SelectedFMXMode);
                 view.DataContext = viewmodel;
@@ -164,6 +168,8 @@ namespace Ray.Aproject.SmartDent
 
             try
             {
+                // The print reads each image's Tag: the shown views write what they show.
+                _currentViewContainer.UpdateInstanceTags();
                 view = new FMXPrintView();
                 viewmodel = new MultiPrintViewModel(list, !selectedLayout.HasValue ? _viewToolbarViewModel.SelectedLayout : selectedLayout);
                 view.DataContext = viewmodel;
@@ -260,6 +266,9 @@ namespace Ray.Aproject.SmartDent
             try
             {
                 if (series == null || series.Count == 0) { return; }
+
+                // The list reads each image's window from its Tag: the shown views write theirs.
+                _currentViewContainer.UpdateInstanceTags();
 
                 // Each print job gets its own folder named by the current time to the second, so
                 // two jobs started within the same second write to the same PrintModule.xml.

@@ -334,6 +334,17 @@ namespace Ray.Aproject.ImageViewModule.ViewModels
         }
 
         /// <summary>
+        /// Writes every view's state into its image's Tag, which the prints read.
+        /// </summary>
+        public void UpdateInstanceTags()
+        {
+            foreach (BaseImageViewModel viewModel in _imageViewModels)
+            {
+                viewModel.UpdateInstanceTag();
+            }
+        }
+
+        /// <summary>
         /// A reload makes new image objects from the database, read before the views stored
         /// their changes: the new objects take the Tag the views just wrote into the old ones.
         /// </summary>
