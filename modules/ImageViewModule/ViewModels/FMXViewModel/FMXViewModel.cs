@@ -14,7 +14,9 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.FMXViewModel
     /// The FMX (full-mouth series) view of the selected patient: one slot per position of the
     /// FMX mode. An image goes to the slot of its instance number; a slot shows its most recent
     /// image and keeps the earlier ones as its history. The camera layout fills the slots with
-    /// the camera (XC) images, the others with the intraoral sensor images.
+    /// the camera (XC) images, the others with the intraoral sensor images; "camera + FMX" and
+    /// "FMX + panorama" show after the slots one more view with the patient's most recent camera
+    /// (XC) or panoramic (PX) image.
     /// </summary>
     public class FMXViewModel : ViewContainer
     {
@@ -28,11 +30,14 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.FMXViewModel
         protected Dictionary<BaseImageViewModel, List<Instance>> _history = new Dictionary<BaseImageViewModel, List<Instance>>();
         protected bool _isSingleLayout;
         protected bool _isCameraLayout;
+        protected string _extraModality = "XC";
+        protected BaseImageViewModel _extraView = new BaseImageViewModel();
         protected HashSet<long> _rejectedSeries = new HashSet<long>();
         #endregion
 
         public FMXViewModel()
         {
+            AddImageViewModel(_extraView);
             BuildSlots();
         }
 
@@ -134,11 +139,15 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.FMXViewModel
             {
                 _displaySlots.Add(slot);
             }
+            if (_extraModality != null && !_isSingleLayout)
+            {
+                _displaySlots.Add(_extraView);
+            }
             NotifyPropertyChanged("Columns");
         }
 
         /// <summary>
-        /// Fills the slots from the selected patient's images.
+        /// Fills the slots, and the view after them, from the selected patient's images.
         /// </summary>
         public void Refresh()
         {
@@ -148,8 +157,14 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.FMXViewModel
                 {
                     _history[slot].Clear();
                 }
+                Instance extra = null;
                 if (_selectedPatient != null && _selectedPatient.TargetPatient != null)
                 {
+                    Instance[] extras = _selectedPatient.TargetPatient.SelectMany(s => s)
+                        .Where(s => _extraModality != null && !_rejectedSeries.Contains(s.SeriesID) && s.Modality == _extraModality)
+                        .SelectMany(s => s).OrderBy(i => i.AcquisitionDate).ThenBy(i => i.InstanceID).ToArray();
+                    KeepTags(new[] { _extraView.TargetInstance }.Where(i => i != null), extras);
+                    extra = extras.LastOrDefault();
                     IEnumerable<Instance> instances = _selectedPatient.TargetPatient.SelectMany(s => s)
                         .Where(s => !_rejectedSeries.Contains(s.SeriesID) && (_isCameraLayout ? s.Modality == "XC" : (s.Modality == "IO" || s.Modality == "RIO")))
                         .SelectMany(s => s)
@@ -167,6 +182,7 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.FMXViewModel
                 {
                     slot.TargetInstance = GetRecentInstanceByImageViewModel(slot);
                 }
+                _extraView.TargetInstance = extra;
                 if (FMXViewRefreshedEvent != null)
                 {
                     FMXViewRefreshedEvent(GetDisplayInstanceList().Count == 0);
@@ -199,7 +215,7 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.FMXViewModel
 
         public void Save()
         {
-            foreach (BaseImageViewModel slot in _slots)
+            foreach (BaseImageViewModel slot in _imageViewModels)
             {
                 slot.SaveSeries(true);
             }
@@ -263,7 +279,7 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.FMXViewModel
 
         public void Reject(Series series)
         {
-            if (series != null && _slots.Any(s => s.TargetSeries != null && s.TargetSeries.SeriesID == series.SeriesID))
+            if (series != null && _imageViewModels.Any(s => s.TargetSeries != null && s.TargetSeries.SeriesID == series.SeriesID))
             {
                 _rejectedSeries.Add(series.SeriesID);
                 Refresh();
@@ -281,19 +297,24 @@ namespace Ray.Aproject.ImageViewModule.ViewModels.FMXViewModel
         #endregion
 
         #region Layouts
-        public void FMXOneLayout() { SetLayout(true, false); }
+        public void FMXOneLayout() { SetLayout(true, false, null); }
 
-        public void CameraOneLayout() { SetLayout(true, true); }
+        public void CameraOneLayout() { SetLayout(true, true, null); }
 
-        public void FMXCameraLayout() { SetLayout(false, false); }
+        public void FMXCameraLayout() { SetLayout(false, false, "XC"); }
 
-        public void PanoramaFMXLayout() { SetLayout(false, false); }
+        public void PanoramaFMXLayout() { SetLayout(false, false, "PX"); }
 
-        protected void SetLayout(bool isSingle, bool isCamera)
+        protected void SetLayout(bool isSingle, bool isCamera, string extraModality)
         {
-            bool isSourceChanged = isCamera != _isCameraLayout;
+            bool isSourceChanged = isCamera != _isCameraLayout || extraModality != _extraModality;
             _isSingleLayout = isSingle;
             _isCameraLayout = isCamera;
+            _extraModality = extraModality;
+            if (isSingle && _selectedImageViewModel == _extraView)
+            {
+                SelectedImageViewModel = _slots[0];
+            }
             if (isSourceChanged)
             {
                 Save();
