@@ -406,11 +406,14 @@ namespace Ray.Aproject.SmartDent
             try
             {
                 
-                // Only the first match is used when several patients fit. A search that fails,
-                // returns null, or returns nothing all give a null Patient, and so does an
-                // exception. Callers then treat the patient as missing and register a new one.
-                if (DataConnector.Handle.SearchPatientByPatientInfo(patientInfomation, SearchMatchingType.All, out resultPatientInfo, true) 
-                    && resultPatientInfo != null
+                // Only the first match is used when several patients fit. A search that returns
+                // null or nothing gives a null Patient, and callers register a new one. A search
+                // that fails throws to the caller, so a patient is not registered twice.
+                if (!DataConnector.Handle.SearchPatientByPatientInfo(patientInfomation, SearchMatchingType.All, out resultPatientInfo, true))
+                {
+                    throw new InvalidOperationException("Failed to search patient.");
+                }
+                if (resultPatientInfo != null
                     && resultPatientInfo.Length > 0)
                 {
                     // PatientIndex is cast to int, so an index above Int32.MaxValue would
@@ -428,7 +431,7 @@ namespace Ray.Aproject.SmartDent
             {
                 LogWriter.WriteException(ex);
 
-                return null;
+                throw;
             }
         }
 
