@@ -323,8 +323,8 @@ namespace Ray.Aproject.SmartDent
             result = string.Empty;
 
             // Each format arranges the stored parts in a fixed order. For "A^B^C": the
-            // GIVENNAME_MIDDLENAME_SURNAME format gives "B C A", SURNAME_GIVENNAME_MIDDLENAME
-            // gives "A C B", and SURNAME_MIDDLENAME_GIVENNAME gives "A B C". Any other format
+            // GIVENNAME_MIDDLENAME_SURNAME format gives "B C A", SURNAME_MIDDLENAME_GIVENNAME
+            // gives "A C B", and SURNAME_GIVENNAME_MIDDLENAME gives "A B C". Any other format
             // value leaves the result as an empty string.
             switch (CommonConfig.Handle.PatientNameFormat)
             {
@@ -338,7 +338,7 @@ namespace Ray.Aproject.SmartDent
                         result = String.Format("{0} {1}", lastName, firstName);
                     }
                     break;
-                case PATIENTNAMEFORMAT.SURNAME_GIVENNAME_MIDDLENAME:
+                case PATIENTNAMEFORMAT.SURNAME_MIDDLENAME_GIVENNAME:
                     if (!String.IsNullOrEmpty(OtherName))
                     {
                         result = String.Format("{0} {1} {2}", firstName, OtherName, lastName);
@@ -348,7 +348,7 @@ namespace Ray.Aproject.SmartDent
                         result = String.Format("{0} {1}", firstName, lastName);
                     }
                     break;
-                case PATIENTNAMEFORMAT.SURNAME_MIDDLENAME_GIVENNAME:
+                case PATIENTNAMEFORMAT.SURNAME_GIVENNAME_MIDDLENAME:
                     if (!String.IsNullOrEmpty(OtherName))
                     {
                         result = String.Format("{0} {1} {2}", firstName, lastName, OtherName);

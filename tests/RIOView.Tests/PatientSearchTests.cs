@@ -25,6 +25,7 @@ namespace RIOView.Tests
         private readonly IDSearchMatchingType _oldMatching;
         private readonly DefaultPatientSearchType _oldDefaultSearch;
         private readonly bool _oldFullName;
+        private readonly PATIENTNAMEFORMAT _oldNameFormat;
 
         public PatientSearchTests()
         {
@@ -35,6 +36,7 @@ namespace RIOView.Tests
             _oldMatching = CommonConfig.Handle.IDSearchMatchingType;
             _oldDefaultSearch = CommonConfig.Handle.DefaultPatientSearch;
             _oldFullName = CommonConfig.Handle.IsPatientNameDisplayFull;
+            _oldNameFormat = CommonConfig.Handle.PatientNameFormat;
 
             CommonConfig.Handle.SelectedRIOViewType = RIOVIEWTYPE.RIOVIEWSERVER;
             CommonConfig.Handle.DefaultPatientSearch = DefaultPatientSearchType.None;
@@ -50,6 +52,7 @@ namespace RIOView.Tests
             CommonConfig.Handle.IDSearchMatchingType = _oldMatching;
             CommonConfig.Handle.DefaultPatientSearch = _oldDefaultSearch;
             CommonConfig.Handle.IsPatientNameDisplayFull = _oldFullName;
+            CommonConfig.Handle.PatientNameFormat = _oldNameFormat;
             try
             {
                 Directory.Delete(_folder, true);
@@ -179,6 +182,15 @@ namespace RIOView.Tests
             Assert.True(model.ModifyPatientMethod());
             Assert.Same(model.SelectedItem, modified);
             Assert.Equal("Kim Minsu", modified.DisplayName);
+
+            // A three-part name (surname^given^middle) in the surname-first display formats.
+            CommonConfig.Handle.IsPatientNameDisplayFull = false;
+            Patient threeParts = new Patient((int)index, "P7-A", "Kim^Minsu^Jae", 0, DateTime.MinValue);
+            CommonConfig.Handle.PatientNameFormat = PATIENTNAMEFORMAT.SURNAME_GIVENNAME_MIDDLENAME;
+            Assert.Equal("Kim Minsu Jae", threeParts.DisplayName);
+            CommonConfig.Handle.PatientNameFormat = PATIENTNAMEFORMAT.SURNAME_MIDDLENAME_GIVENNAME;
+            Assert.Equal("Kim Jae Minsu", threeParts.DisplayName);
+            CommonConfig.Handle.IsPatientNameDisplayFull = true;
 
             // The steps MainWindowModel.SearchPatient takes: clear, fill name and ID, search, select.
             CommonConfig.Handle.DefaultPatientSearch = DefaultPatientSearchType.CurrentMonth;

@@ -88,7 +88,7 @@ namespace Ray.Aproject.DicomAdaptorModule.Data
                     {
                         case PATIENTNAMEFORMAT.GIVENNAME_MIDDLENAME_SURNAME:
                             return (second + " " + other + " " + first).Replace("  ", " ");
-                        case PATIENTNAMEFORMAT.SURNAME_GIVENNAME_MIDDLENAME:
+                        case PATIENTNAMEFORMAT.SURNAME_MIDDLENAME_GIVENNAME:
                             return (first + " " + other + " " + second).Replace("  ", " ");
                         default:
                             return (first + " " + second + " " + other).Trim();
