@@ -331,15 +331,15 @@ namespace Ray.Aproject.SmartDent
 
                 // A resize that does not come from ScreenSizeChanged while in the full-screen
                 // state leaves that state. The current Left and Top are kept as the restore
-                // position, without dividing them by DPIScale.
+                // position, divided by DPIScale like the saved size.
                 if (this._isFullScreen == true)
                 {
                     this.CheckImage = new BitmapImage(new Uri("pack://application:,,,/ResourceModule;component/ViewerResource/Caption/max_sel.png"));
                     this.MouseOverImage = new BitmapImage(new Uri("pack://application:,,,/ResourceModule;component/ViewerResource/Caption/max_foc.png"));
                     this.NormalImage = new BitmapImage(new Uri("pack://application:,,,/ResourceModule;component/ViewerResource/Caption/max_nor.png"));
 
-                    CommonConfig.Handle.ViewerLeftPosition = this._mainWindow.Left;
-                    CommonConfig.Handle.ViewerTopPosition = this._mainWindow.Top;
+                    CommonConfig.Handle.ViewerLeftPosition = this._mainWindow.Left / WindowBase.DPIScale;
+                    CommonConfig.Handle.ViewerTopPosition = this._mainWindow.Top / WindowBase.DPIScale;
 
                     this.IsFullScreen = false;
                     CommonConfig.Handle.ViewerIsFullScreen = this.IsFullScreen;

@@ -590,10 +590,10 @@ namespace Ray.Aproject.SmartDent
 
                     _previousPosition = currnetPosition;
 
-                    // The position is saved on every move so the window reopens where it was last
-                    // left.
-                    CommonConfig.Handle.ViewerLeftPosition = _mainWindow.Left;
-                    CommonConfig.Handle.ViewerTopPosition = _mainWindow.Top;
+                    // The position is saved on every move, divided by DPIScale like the saved
+                    // size, so the window reopens where it was last left.
+                    CommonConfig.Handle.ViewerLeftPosition = _mainWindow.Left / WindowBase.DPIScale;
+                    CommonConfig.Handle.ViewerTopPosition = _mainWindow.Top / WindowBase.DPIScale;
                 }
             }
             catch (Exception ex)
