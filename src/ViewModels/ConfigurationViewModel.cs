@@ -1763,11 +1763,15 @@ namespace Ray.Aproject.SmartDent.ViewModels
 								// evening times at the same clock reading produce the same name.
 								current.VolumeName = string.Format("RIOView_{0}", DateTime.Now.ToString("yyyyMMddhhmmss"));
 								// A new volume copies its connection details from _localVolume,
-								// which is only set after a successful server search.
-								current.IP = _localVolume.IP;
-								current.Port = _localVolume.Port;
-								current.UserID = _localVolume.UserID;
-								current.UserPW = _localVolume.UserPW;
+								// which is only set after a successful server search; without it
+								// the new volume keeps the defaults.
+								if (_localVolume != null)
+								{
+									current.IP = _localVolume.IP;
+									current.Port = _localVolume.Port;
+									current.UserID = _localVolume.UserID;
+									current.UserPW = _localVolume.UserPW;
+								}
 								current.VolumeState = 1;
 								DataConnector.Handle.AddVolume(current, ref newVolumeSeq);
 
@@ -2084,11 +2088,11 @@ namespace Ray.Aproject.SmartDent.ViewModels
                     }
 
                     // _institution is only assigned once a server search has succeeded. If no
-                    // institution was ever found, this dereference throws and the outer catch
-                    // skips the rest of the save.
+                    // institution was ever found, the ID stays null, the edit fails with a
+                    // warning and the rest of the settings are still saved.
                     InstitutionInformation findInfo = new InstitutionInformation();
 
-                    findInfo.InstitutionID = _institution.InstitutionID;
+                    findInfo.InstitutionID = newInstitution.InstitutionID;
 
                     if (!DataConnector.Handle.EditInstitution(findInfo, newInstitution))
                     {
@@ -2388,7 +2392,7 @@ namespace Ray.Aproject.SmartDent.ViewModels
 
 					if (url.IndexOf("/") >= 0)
 					{
-						url = url.Remove(url.IndexOf("/"), "/".Length);
+						url = url.Remove(url.IndexOf("/"));
 					}
 
 					IPAddress address;
