@@ -46,7 +46,7 @@ namespace Ray.Aproject.SmartDent
                     // "Kim  A".
                     GarleviaSync.Handle.PatientName = e.Args[1].Replace('(', ' ').Replace(')', ' ').TrimStart(' ').TrimEnd(' ');
                     // Birth and sex are read only when both are present; a bad date or number
-                    // throws and is logged, and startup stops.
+                    // throws and is logged, and the application shuts down.
                     if (e.Args.Length > 3)
                     {
                         // The double parse drops the time of day, so the birth value is always
@@ -133,6 +133,8 @@ namespace Ray.Aproject.SmartDent
             catch (Exception ex)
             {
                 LogWriter.WriteException(ex);
+                // No main window was shown, so nothing would ever end the application.
+                Application.Current.Shutdown();
             }
             finally
             {
