@@ -82,10 +82,12 @@ namespace Ray.Aproject.SmartDent
                         LogWriter.WriteLog(LogWriter.LOG_TYPE.ERROR, string.Format("Failed to AddTempMWL."));
                         return;
                     }
-                    arguments = string.Format("{0} {1} {2} SMARTDent {3}", mwlIndex.ToString(), CommonConfig.Handle.ConfigPath, Utility.CurrentPatientPotrait, (int)DataConnector.CurrentServiceType);
+                    // Paths are quoted so that a space in them does not split the argument; the
+                    // program folder loses its trailing separator, which would escape the quote.
+                    arguments = string.Format("{0} \"{1}\" \"{2}\" SMARTDent {3}", mwlIndex.ToString(), CommonConfig.Handle.ConfigPath, Utility.CurrentPatientPotrait, (int)DataConnector.CurrentServiceType);
                 }
                 else
-                    arguments = string.Format("EditFMXImage {0} {1} {2} {3} {4}", seriesID, CommonConfig.Handle.ConfigPath, Utility.CurrentPatientPotrait, CommonConfig.Handle.AppPath, (int)DataConnector.CurrentServiceType);
+                    arguments = string.Format("EditFMXImage {0} \"{1}\" \"{2}\" \"{3}\" {4}", seriesID, CommonConfig.Handle.ConfigPath, Utility.CurrentPatientPotrait, CommonConfig.Handle.AppPath.TrimEnd(System.IO.Path.DirectorySeparatorChar), (int)DataConnector.CurrentServiceType);
 
                 LogWriter.WriteLog(LogWriter.LOG_TYPE.DEBUG, string.Format("{0} {1}", excutePath, arguments));
 
