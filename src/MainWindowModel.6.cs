@@ -493,7 +493,7 @@ namespace Ray.Aproject.SmartDent
                         , viewmodel.TargetPatient.PatientName.Replace("/", string.Empty)
                         , seriesID);
 
-                    Process exe = Process.Start(info);
+                    Process.Start(info).Dispose();
 
                     // RIO対応
                     if (isRIOScanCall && CommonConfig.Handle.UseRIO)
@@ -563,7 +563,7 @@ namespace Ray.Aproject.SmartDent
                         , viewmodel.TargetPatient.PatientName.Replace("/", string.Empty)
                         , seriesID);
 
-                    Process exe = Process.Start(info);
+                    Process.Start(info).Dispose();
                 });
 
                 _acquisitionCallThread = new Thread(tempThreadStart);

@@ -238,8 +238,8 @@ namespace Ray.Aproject.SmartDent
             {
                 return !_isFMXViewMode;
             }
-            // Unlike IsFMXViewMode, this setter does not notify BottomPanelVisibility, so that
-            // panel updates only when changed through IsFMXViewMode or IsImplantViewMode.
+            // Like IsFMXViewMode, this setter notifies BottomPanelVisibility, which depends on
+            // the same flag.
             set
             {
                 _isFMXViewMode = !value;
@@ -247,6 +247,7 @@ namespace Ray.Aproject.SmartDent
                 NotifyPropertyChanged("IsMultiViewMode");
                 NotifyPropertyChanged("IsFMXViewMode");
                 NotifyPropertyChanged("IsFoldingButtonChecked");
+                NotifyPropertyChanged("BottomPanelVisibility");
             }
         }
 
@@ -791,9 +792,9 @@ namespace Ray.Aproject.SmartDent
                     // The larger of the two device scale factors is used, and DPIScale stores its
                     // inverse, so at 150% scaling (factor 1.5) DPIScale becomes about 0.667.
                     dpiScale = source.CompositionTarget.TransformToDevice.M11;
-                    if (source.CompositionTarget.TransformFromDevice.M22 > dpiScale)
+                    if (source.CompositionTarget.TransformToDevice.M22 > dpiScale)
                     {
-                        dpiScale = source.CompositionTarget.TransformFromDevice.M22;
+                        dpiScale = source.CompositionTarget.TransformToDevice.M22;
                     }
                     WindowBase.DPIScale = 1 / dpiScale;
 
